@@ -6,10 +6,7 @@ namespace BRIVIREN.UsbAnalyzer
 
 	using Infralution.Controls.VirtualTree;
 
-	using BusEnum;
-	using PidEnum;
 
-	using UvcAnalyzerView;
 
 	/// <summary>
 	/// Summary description for TreeNodePingPacket.

@@ -7,11 +7,6 @@ namespace BRIVIREN.UsbAnalyzer
 
 	using Infralution.Controls.VirtualTree;
 
-	using BusEnum;
-	using PidEnum;
-	using DeviceSpeed = BusEnum.DeviceSpeed;
-	using UsbSpecRev = BusEnum.UsbSpecRev;
-	using UvcAnalyzerView;
 
 	/// <summary>
 	/// Summary description for TreeNodeSetupTransaction.
@@ -56,7 +51,7 @@ namespace BRIVIREN.UsbAnalyzer
 			if (thePayLoad.Length == 0)
 			{
 				arrayList.Add(new DataGridItem("No Data Available","0","0","0"));
-				PacketDetailsForm theDetailsForm = new PacketDetailsForm(detailsPanel,arrayList,"SETUP Transaction Details");
+				PacketDetailsForm theEmptyDetailsForm = new PacketDetailsForm(detailsPanel,arrayList,"SETUP Transaction Details");
 				return;
 			}
 
@@ -174,7 +169,7 @@ namespace BRIVIREN.UsbAnalyzer
 					string.Format("{0}",length),	// col 3 - data shown in cell as is
 					string.Format("{0:X4}",length)		// tooltip	
 					));
-				PacketDetailsForm theDetailsForm = new PacketDetailsForm(detailsPanel,arrayList,"SETUP Transaction Details");
+				PacketDetailsForm theLengthDetailsForm = new PacketDetailsForm(detailsPanel,arrayList,"SETUP Transaction Details");
 				return;
 			}
 

@@ -6,11 +6,6 @@ namespace BRIVIREN.UsbAnalyzer
 
 	using Infralution.Controls.VirtualTree;
 
-	using BusEnum;
-	using PidEnum;
-	using DeviceSpeed = BusEnum.DeviceSpeed;
-	using UsbSpecRev = BusEnum.UsbSpecRev;
-	using UvcAnalyzerView;
 	
 	/// <summary>
 	/// Summary description for TreeNodeSofPacketContainer.
