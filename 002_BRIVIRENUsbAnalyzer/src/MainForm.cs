@@ -198,23 +198,18 @@ namespace BRIVIREN.UsbAnalyzer
 		}
 
 		/// <summary>
-		/// Docks a new panel in the given parent and returns it.
+		/// Fills the given parent with a split container and returns it.
 		/// </summary>
-		private static Panel CreatePanel(Control parent, DockStyle dock, int i32Size)
+		private static SplitContainer CreateSplit(Control parent, Orientation orientation, int i32SplitterDistance)
 		{
-			Panel panel = new Panel();
-			panel.Dock = dock;
-			panel.Height = i32Size;
-			panel.Width = i32Size;
-			parent.Controls.Add(panel);
-			if (dock != DockStyle.Fill)
-			{
-				Splitter splitter = new Splitter();
-				splitter.Dock = dock;
-				parent.Controls.Add(splitter);
-				splitter.BringToFront();
-			}
-			return panel;
+			SplitContainer splitContainer = new SplitContainer();
+			splitContainer.Orientation = orientation;
+			// Sized before it is docked, so that the splitter distance is not clamped.
+			splitContainer.Size = parent.ClientSize;
+			splitContainer.Dock = DockStyle.Fill;
+			parent.Controls.Add(splitContainer);
+			splitContainer.SplitterDistance = i32SplitterDistance;
+			return splitContainer;
 		}
 
 		private void InitializeComponent()
@@ -242,18 +237,23 @@ namespace BRIVIREN.UsbAnalyzer
 			// the middle, the node finder, discovered devices, search results and markers on the
 			// right
 			// 
-			Panel panelRight = CreatePanel(this, DockStyle.Right, 330);
-			Panel panelMiddle = CreatePanel(this, DockStyle.Right, 380);
-			Panel panelLeft = CreatePanel(this, DockStyle.Fill, 0);
-			this.panelMessageView = CreatePanel(panelLeft, DockStyle.Bottom, 220);
-			Panel panelMainTree = CreatePanel(panelLeft, DockStyle.Fill, 0);
-			this.panelHexViewer = CreatePanel(panelMiddle, DockStyle.Bottom, 220);
-			this.panelDetails = CreatePanel(panelMiddle, DockStyle.Fill, 0);
+			this.ClientSize = new System.Drawing.Size(1280, 860);
+			SplitContainer splitMain = CreateSplit(this, Orientation.Vertical, 560);
+			SplitContainer splitLeft = CreateSplit(splitMain.Panel1, Orientation.Horizontal, 560);
+			SplitContainer splitRight = CreateSplit(splitMain.Panel2, Orientation.Vertical, 380);
+			SplitContainer splitMiddle = CreateSplit(splitRight.Panel1, Orientation.Horizontal, 480);
+			SplitContainer splitNodeFinder = CreateSplit(splitRight.Panel2, Orientation.Horizontal, 320);
+			SplitContainer splitDiscoveredDevices = CreateSplit(splitNodeFinder.Panel2, Orientation.Horizontal, 150);
+			SplitContainer splitSearchResults = CreateSplit(splitDiscoveredDevices.Panel2, Orientation.Horizontal, 180);
+			Control panelMainTree = splitLeft.Panel1;
+			this.panelMessageView = splitLeft.Panel2;
+			this.panelDetails = splitMiddle.Panel1;
 			this.panelDetails.AutoScroll = true;
-			Panel panelMarkers = CreatePanel(panelRight, DockStyle.Bottom, 150);
-			this.panelSearchResults = CreatePanel(panelRight, DockStyle.Bottom, 150);
-			this.panelDiscoveredDevices = CreatePanel(panelRight, DockStyle.Bottom, 150);
-			this.panelNodeFinder = CreatePanel(panelRight, DockStyle.Fill, 0);
+			this.panelHexViewer = splitMiddle.Panel2;
+			this.panelNodeFinder = splitNodeFinder.Panel1;
+			this.panelDiscoveredDevices = splitDiscoveredDevices.Panel1;
+			this.panelSearchResults = splitSearchResults.Panel1;
+			Control panelMarkers = splitSearchResults.Panel2;
 			// 
 			// virtualTreeMain
 			// 
@@ -316,7 +316,6 @@ namespace BRIVIREN.UsbAnalyzer
 			// 
 			this.Controls.Add(this.menuStrip);
 			this.MainMenuStrip = this.menuStrip;
-			this.ClientSize = new System.Drawing.Size(1280, 860);
 			this.Name = "MainForm";
 			this.Text = "USB Protocol Analyzer";
 			((System.ComponentModel.ISupportInitialize)(this.virtualTreeMain)).EndInit();

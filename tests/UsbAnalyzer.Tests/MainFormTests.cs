@@ -30,7 +30,7 @@ namespace BRIVIREN.UsbAnalyzer.Tests
                 Assert.Equal(8, mainTree.Columns.Count);
                 Assert.NotNull(ApplicationState.MarkersViewTreeControl);
                 Assert.NotNull(ApplicationState.MessageViewTreeControl);
-                Assert.True(File.Exists(Path.Combine(ApplicationState.InstallDirectory, "usb.if")));
+                Assert.True(File.Exists(Path.Combine(ApplicationState.InstallDirectory, "usb.if")), ApplicationState.InstallDirectory);
 
                 List<Control> controls = AllControls(mainForm).ToList();
                 Assert.Contains(mainTree, controls);
