@@ -140,9 +140,7 @@ namespace BRIVIREN.UsbAnalyzer
                 ref i32DataBufLen, 
                 ref m_abyOverLappedBuf))
             {
-                // The whole 16384-byte buffer is written regardless of how many bytes actually
-                // arrived.
-                outputStream.Write(m_abyDataBuf, 0, m_abyDataBuf.Length);
+                outputStream.Write(m_abyDataBuf, 0, i32DataBufLen);
 
                 // The end-of-data marker is a byte with its high nibble set, followed by 'A',
                 // found at offset 0 or offset 1.

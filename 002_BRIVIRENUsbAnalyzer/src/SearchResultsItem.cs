@@ -351,7 +351,9 @@ namespace BRIVIREN.UsbAnalyzer
                             {
                                 int i32MinIndex = abyPayload.Length - i32SearchDataLen;
                     
-                                for (int i32Index = 0; i32Index <= i32MinIndex; i32Index++)
+                                // In the data packet itself the scan starts at this hit, so a
+                                // later hit of the same packet is not taken for the first one.
+                                for (int i32Index = (tnoMatch is TreeNodeDataPacket) ? i32Offset : 0; i32Index <= i32MinIndex; i32Index++)
                                 {
                                     byte[] abyPayloadSegment = new byte[i32SearchDataLen];
                                     Array.Copy(abyPayload, i32Index, abyPayloadSegment, 0, i32SearchDataLen);
