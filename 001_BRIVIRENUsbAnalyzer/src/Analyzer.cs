@@ -1300,6 +1300,7 @@ namespace BRIVIREN.UsbAnalyzer
                 case TreeNodeType.TreeNodeOtgVBusChange:
                 case TreeNodeType.TreeNodeOtgSrpEvent:
                 case TreeNodeType.TreeNodeOtgHnpEvent:
+                case TreeNodeType.TreeNodeStreamMarker:
                     return true;
             }
 

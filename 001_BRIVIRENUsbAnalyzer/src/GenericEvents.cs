@@ -73,7 +73,7 @@ namespace BRIVIREN.UsbAnalyzer
 		new HexViewerForm(hexViewerPanel, null, null);
 		}
 
-		public void InitState()
+		protected override void InitState()
 		{
 		// The lock is on the shared reader, because several nodes seek and read that one stream.
 		// Without it, two nodes could interleave Position changes and read each other's messages.
@@ -479,7 +479,7 @@ namespace BRIVIREN.UsbAnalyzer
 		private AnalyzerMessage m_nextEventMsg;
 		public TreeNodeDeviceChirp(BinaryReader brNdsStream, BinaryReader brAtmStream) : base(brNdsStream, brAtmStream) { }
 
-		public void InitState()
+		protected override void InitState()
 		{
 		lock (m_brAtmStream)
 		{
@@ -640,7 +640,7 @@ namespace BRIVIREN.UsbAnalyzer
 		private AnalyzerMessage m_nextEventMsg;
 		public TreeNodeHostChirp(BinaryReader brNdsStream, BinaryReader brAtmStream) : base(brNdsStream, brAtmStream) { }
 
-		public void InitState()
+		protected override void InitState()
 		{
 		lock (m_brAtmStream)
 		{

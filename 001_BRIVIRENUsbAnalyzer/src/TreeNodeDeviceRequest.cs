@@ -671,7 +671,7 @@ namespace BRIVIREN.UsbAnalyzer
          get
          {
 				// Determine whether or not the get descriptor request is complete.
-				if (_Item == "Device Request (Get Descriptor - Device)")
+				if (_Item == "Device Request (Get Descriptor: Device)")
 				{
 					byte[] payload = GetPayLoadBytes();
 					if (payload == null || payload.Length < 18)

@@ -31,9 +31,9 @@ namespace BRIVIREN.UsbAnalyzer {
                 int PayLoadPresent = (ui16A >> 12) & 0x3;
                 PayLoadType payLoadType = (PayLoadType)(ui16A >> 14);
 
-                // An Event word is only the rollover marker: it advances time and yields no
-                // message.
-                if (payLoadType == PayLoadType.Event) {
+                // The rollover word 0x3FFF (a LoneTimestamp) and its 0xFFFF partner advance time
+                // and yield no message.
+                if (ui16A == 0x3FFF) {
                     ui16B = m_binaryReader.ReadUInt16();
 
                     // Rollover semaphore
@@ -132,12 +132,17 @@ namespace BRIVIREN.UsbAnalyzer {
             // The flag is checked only between words, so a blocked read keeps running until the
             // stream is closed.
             while (bAbort == false) {
+                // Records reach the file whenever the input has been used up, so a reader
+                // following the file never waits for a record held in the writer's buffer.
+                if (inputUsbStream.Length - inputUsbStream.Position < sizeof(ushort)) {
+                    binaryWriter.Flush();
+                }
                 ushort ui16A = ReadUInt16(binaryReader);
                 int PayLoadPresent = (ui16A >> 12) & 0x3;
                 PayLoadType payLoadType = (PayLoadType)(ui16A >> 14);
                 byte byData = 0;
 
-                if (payLoadType == PayLoadType.Event) {
+                if (ui16A == 0x3FFF) {
                     ushort ui16B = ReadUInt16(binaryReader);
 
                     // Rollover semaphore

@@ -112,11 +112,11 @@ namespace BRIVIREN.UsbAnalyzer
             return deviceIdFilters;
         }
 
-		// Takes a list of endpoints and constructs a corresponding 8-bit mask
+		// Takes a list of endpoints and constructs a corresponding 16-bit mask
 		// to be used for filtering.
-        public static byte ConvertEndpointFilters(String strEndpointFilters)
+        public static ushort ConvertEndpointFilters(String strEndpointFilters)
         {
-            byte endpointFilters = 0;
+            ushort endpointFilters = 0;
             if (strEndpointFilters.Length > 0)
             {
                 // Remove spaces between the commas, hypens, and numbers.
@@ -162,8 +162,7 @@ namespace BRIVIREN.UsbAnalyzer
                         // Iterate over all values inclusively in this range 
                         for (int i = firstNbr; i <= lastNbr; i++)
                         {
-                            // The shift is done in int and then narrowed to byte.
-                            endpointFilters |= (byte)(1 << i);
+                            endpointFilters |= (ushort)(1 << i);
                         }
 
                     }
@@ -179,7 +178,7 @@ namespace BRIVIREN.UsbAnalyzer
                             throw (new System.Exception());
                         }
 
-                        endpointFilters |= (byte)(1 << parsedEndpoint);
+                        endpointFilters |= (ushort)(1 << parsedEndpoint);
                     }
                 }
             }
