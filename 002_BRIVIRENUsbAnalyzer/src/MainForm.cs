@@ -188,15 +188,15 @@ namespace BRIVIREN.UsbAnalyzer
 
 		/// <summary>
 		/// Starts a live capture from the analyzer: its data is appended to temp.usb by a worker
-		/// thread and decoded while it grows.
+		/// thread and decoded while it grows. False, with nothing changed, when no analyzer is
+		/// connected.
 		/// </summary>
-		internal void StartCapture()
+		internal bool StartCapture()
 		{
 			CyUSBDevice cyUsbDevice = CyUSBDevice.Find();
 			if (cyUsbDevice == null)
 			{
-				MessageBox.Show(this, "No analyzer is connected.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
-				return;
+				return false;
 			}
 			m_cyUsbDevice = cyUsbDevice;
 			ApplicationState.DeviceConnected = true;
@@ -226,6 +226,7 @@ namespace BRIVIREN.UsbAnalyzer
 			StartViews();
 			m_bCapturePaused = false;
 			ApplicationState.LiveCapture = true;
+			return true;
 		}
 
 		/// <summary>
@@ -289,7 +290,7 @@ namespace BRIVIREN.UsbAnalyzer
 				ApplicationState.LiveCapture = false;
 			}
 
-			if (ApplicationState.DeviceConnected)
+			if (m_cyUsbDevice != null)
 			{
 				analyzerStatusLabel.Text = "Analyzer: " + HostCommands.ExecuteGetStatusCommand(m_cyUsbDevice).ToString();
 			}
@@ -333,7 +334,10 @@ namespace BRIVIREN.UsbAnalyzer
 
 		private void startToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			StartCapture();
+			if (StartCapture() == false)
+			{
+				MessageBox.Show(this, "No analyzer is connected.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
+			}
 		}
 
 		private void pauseToolStripMenuItem_Click(object sender, EventArgs e)
@@ -395,11 +399,12 @@ namespace BRIVIREN.UsbAnalyzer
 		/// <summary>
 		/// Searches the payloads of the capture and lists the results.
 		/// </summary>
-		internal void Search(SearchType searchType, bool bCaseInsensitive, string strSearchData)
+		internal SearchResultsItem Search(SearchType searchType, bool bCaseInsensitive, string strSearchData)
 		{
 			SearchResultsItem searchResultsItem = new SearchResultsItem();
 			searchResultsItem.DoSearch(searchType, bCaseInsensitive, strSearchData);
 			m_searchResultsForm.AddSearchResults(searchResultsItem);
+			return searchResultsItem;
 		}
 
 		private void searchButton_Click(object sender, EventArgs e)

@@ -1,0 +1,224 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Infralution.Controls.VirtualTree;
+using Xunit;
+
+namespace BRIVIREN.UsbAnalyzer.Tests
+{
+    /// <summary>
+    /// The main window's commands, run as the menus run them, over a capture in a fresh working
+    /// directory.
+    /// </summary>
+    public class MainFormJobTests
+    {
+        /// <summary>
+        /// Lets the window's timer run until the condition holds.
+        /// </summary>
+        private static void WaitFor(Func<bool> condition, string strWhat)
+        {
+            Stopwatch stopwatch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                Assert.True(stopwatch.ElapsedMilliseconds < 30000, strWhat);
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+        }
+
+        /// <summary>
+        /// The Item texts of the main tree's top-level rows once the capture's last node, the
+        /// end marker, is shown.
+        /// </summary>
+        private static List<string> TopLevelItems()
+        {
+            VirtualTree mainTree = ApplicationState.MainTreeControl;
+            List<string> items = new List<string>();
+            WaitFor(delegate
+            {
+                items.Clear();
+                mainTree.UpdateRows();
+                for (Row row; (row = mainTree.FindRowByIndex(new int[] { items.Count })) != null; )
+                {
+                    items.Add(((TreeNodeObject)row.Item)._Item);
+                }
+                return items.Count > 0 && items[items.Count - 1] == "Capture Stopped";
+            }, "the capture's end marker is not shown");
+            return items;
+        }
+
+        [Fact]
+        public void OpenCapture_ShowsItInTheTreeAndTheSelectedNodesPanes()
+        {
+            using (new TempDirectory())
+            using (MainForm mainForm = new MainForm())
+            {
+                RawCapture.Sample().Save("sample.usb");
+                mainForm.OpenCapture("sample.usb");
+
+                List<string> items = TopLevelItems();
+                Assert.Equal("Capture Started", items[0]);
+                Assert.Contains("Device Request (Get Descriptor: Device)", items);
+
+                VirtualTree mainTree = ApplicationState.MainTreeControl;
+                mainTree.SelectedRow = mainTree.FindRowByIndex(new int[] { items.IndexOf("Device Request (Get Descriptor: Device)") });
+                Func<Control, bool> isPane = c => c is PacketDetailsForm || c is HexViewerForm;
+                List<Control> panes = new List<Control>();
+                Stack<Control> stack = new Stack<Control>(mainForm.Controls.Cast<Control>());
+                while (stack.Count > 0)
+                {
+                    Control c = stack.Pop();
+                    if (isPane(c)) panes.Add(c);
+                    foreach (Control child in c.Controls) stack.Push(child);
+                }
+                Assert.Contains(panes, c => c is PacketDetailsForm);
+                Assert.Contains("12 01 00 02", panes.OfType<HexViewerForm>().Single().Controls[0].Text);
+            }
+        }
+
+        [Fact]
+        public void LiveCapture_StartPauseResumeStop_ThenSaveAndOpenGivesTheSameTree()
+        {
+            using (TempDirectory tempDirectory = new TempDirectory())
+            {
+                string strPlayback = Path.Combine(Path.GetTempPath(), "analyzer-" + Guid.NewGuid().ToString("N") + ".usb");
+                RawCapture.Sample().Save(strPlayback);
+                Environment.SetEnvironmentVariable(CyUSB.CyUSBDevice.CaptureFileVariable, strPlayback);
+                try
+                {
+                    using (MainForm mainForm = new MainForm())
+                    {
+                        Assert.True(mainForm.StartCapture());
+                        Assert.True(ApplicationState.LiveCapture);
+                        WaitFor(() => ApplicationState.MainTreeControl.FindRowByIndex(new int[] { 17 }) != null, "the capture does not grow");
+                        mainForm.PauseResumeCapture(true);
+                        mainForm.PauseResumeCapture(false);
+                        mainForm.StopCapture();
+                        WaitFor(() => !ApplicationState.LiveCapture, "the capture does not end");
+
+                        List<string> items = TopLevelItems();
+                        Assert.Equal(new[] { "Packet Capture Paused", "Packet Capture Resumed", "Capture Stopped" }, items.Skip(items.Count - 3));
+                        Assert.Contains("Device Request (Get Descriptor: Device)", items);
+
+                        mainForm.SaveCapture("saved.usb");
+                        Assert.Equal(tempDirectory.Path, ApplicationState.AppSettings.OpenSaveDirectory);
+                        mainForm.OpenCapture(Path.GetFullPath("saved.usb"));
+                        Assert.Equal(items, TopLevelItems());
+                    }
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable(CyUSB.CyUSBDevice.CaptureFileVariable, null);
+                    File.Delete(strPlayback);
+                }
+            }
+        }
+
+        [Fact]
+        public void StartCapture_WithoutAnalyzer_ChangesNothing()
+        {
+            using (new TempDirectory())
+            using (MainForm mainForm = new MainForm())
+            {
+                Assert.False(mainForm.StartCapture());
+                Assert.False(ApplicationState.LiveCapture);
+                Assert.False(File.Exists("temp.usb"));
+            }
+        }
+
+        [Fact]
+        public void Search_FindsTheHitAndGotoHighlightsItInTheTree()
+        {
+            using (new TempDirectory())
+            using (MainForm mainForm = new MainForm())
+            {
+                RawCapture.Sample().Save("sample.usb");
+                mainForm.OpenCapture("sample.usb");
+                TopLevelItems();
+
+                // "Example Corp" and "Sample Device" hold "ple" in their second 8-byte data packet,
+                // at bytes 2 and 0.
+                SearchResultsItem searchResultsItem = mainForm.Search(SearchType.Unicode, true, "PLE");
+                WaitFor(() => searchResultsItem.Count == "2", "the search does not find both hits");
+                searchResultsItem.SelectCurrentTreeNode();
+
+                TreeNodeObject selected = (TreeNodeObject)ApplicationState.MainTreeControl.SelectedItem;
+                Assert.IsAssignableFrom<TreeNodeDataPacket>(selected);
+                Assert.Equal(2, selected.HighlightRange.i32Offset);
+                Assert.Equal(6, selected.HighlightRange.i32Length);
+            }
+        }
+
+        [Fact]
+        public void Markers_AreAddedSortedAndCleared_AndExportWritesEveryMessage()
+        {
+            using (new TempDirectory())
+            using (MainForm mainForm = new MainForm())
+            {
+                RawCapture.Sample().Save("sample.usb");
+                mainForm.OpenCapture("sample.usb");
+                List<string> items = TopLevelItems();
+                VirtualTree mainTree = ApplicationState.MainTreeControl;
+                TreeNodeObject first = (TreeNodeObject)mainTree.FindRowByIndex(new int[] { 0 }).Item;
+                TreeNodeObject last = (TreeNodeObject)mainTree.FindRowByIndex(new int[] { items.Count - 1 }).Item;
+                TreeNodeObject child = (TreeNodeObject)mainTree.FindRowByIndex(new int[] { 4, 0 }).Item;
+
+                mainForm.AddMarker(last, "b");
+                mainForm.AddMarker(child, "c");
+                mainForm.AddMarker(first, "a");
+                mainForm.AddMarker(first, "a again");
+                VirtualTree markersTree = ApplicationState.MarkersViewTreeControl;
+                Func<string[]> comments = () =>
+                    Enumerable.Range(0, 3).Select(i => ((Marker)markersTree.FindRowByIndex(new int[] { i }).Item).Comment).ToArray();
+                Assert.Equal(new[] { "a again", "c", "b" }, comments());
+                Assert.Null(markersTree.FindRowByIndex(new int[] { 3 }));
+
+                Marker.SortType = MarkerSortType.CommentDesc;
+                mainForm.SortMarkers();
+                Assert.Equal(new[] { "c", "b", "a again" }, comments());
+                Marker.SortType = MarkerSortType.TimeAsc;
+
+                // Selecting a marker selects its node, also below the top level.
+                markersTree.SelectedRow = markersTree.FindRowByIndex(new int[] { 0 });
+                TreeNodeObject selected = (TreeNodeObject)mainTree.SelectedItem;
+                Assert.Equal(0, selected.ChildNodeIndex);
+                Assert.Equal(4, ((TreeNodeObject)selected.ParentNode).ChildNodeIndex);
+
+                mainForm.ClearMarker((TreeNodeObject)mainTree.FindRowByIndex(new int[] { 4, 0 }).Item);
+                Assert.Null(markersTree.FindRowByIndex(new int[] { 2 }));
+                mainForm.ClearAllMarkers();
+                Assert.Null(markersTree.FindRowByIndex(new int[] { 0 }));
+
+                MainForm.ExportMessages("messages.csv");
+                string[] lines = File.ReadAllLines("messages.csv");
+                Assert.Equal(new FileInfo("Temp.atm").Length / 10, lines.Length);
+                Assert.Equal("\"0000000000000001\",\"1\",\"E0\"", lines[0]);
+            }
+        }
+
+        [Fact]
+        public void Settings_SavedOnOk_AreReadAtTheNextStart()
+        {
+            using (new TempDirectory())
+            {
+                using (SettingsForm settingsForm = new SettingsForm())
+                {
+                    settingsForm.Show();
+                    settingsForm.Controls.OfType<NumericUpDown>().Single().Value = 3;
+                    settingsForm.Controls.OfType<CheckBox>().First().Checked = true;
+                    settingsForm.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick();
+                }
+                ApplicationState.AppSettings = new AppSettings();
+                using (MainForm mainForm = new MainForm())
+                {
+                    Assert.Equal(3u, ApplicationState.AppSettings.NumAsyncIos);
+                    Assert.True(ApplicationState.AppSettings.DisableMessageView);
+                }
+                ApplicationState.AppSettings = new AppSettings();
+            }
+        }
+    }
+}
