@@ -13,51 +13,63 @@ namespace BRIVIREN.UsbAnalyzer
 	public class HexViewerForm : System.Windows.Forms.Form
 	{
 		private const int BYTES_PER_LINE = 16;
-		// Characters before the first hex digit of a line ("0000  "), and per byte in each column.
+		// Characters before the first hex digit of a line ("0000  "), and before the ASCII column.
 		private const int HEX_COLUMN_START = 6;
 		private const int ASCII_COLUMN_START = HEX_COLUMN_START + BYTES_PER_LINE * 3 + 1;
 
-		private System.Windows.Forms.RichTextBox richTextBoxHex;
+		private string[] m_astrLines = new string[0];
+		private int m_i32HighlightStart;
+		private int m_i32HighlightEnd;
+		private Font m_fontHex = new Font(FontFamily.GenericMonospace, 9);
+		private SizeF m_charSize;
 
 		public HexViewerForm(Panel hexViewerPanel, byte[] data, OffsetAndLength highlight)
 		{
-			this.richTextBoxHex = new RichTextBox();
-			this.richTextBoxHex.ReadOnly = true;
-			this.richTextBoxHex.WordWrap = false;
-			this.richTextBoxHex.BorderStyle = BorderStyle.None;
-			this.richTextBoxHex.Font = new Font(FontFamily.GenericMonospace, 9);
-			this.richTextBoxHex.Dock = DockStyle.Fill;
-			this.Controls.Add(this.richTextBoxHex);
-
-			hexViewerPanel.Controls.Clear();
-			this.TopLevel = false;
-			this.FormBorderStyle = FormBorderStyle.None;
-			this.Parent = hexViewerPanel;
-			this.Dock = DockStyle.Fill;
+			this.BackColor = SystemColors.Window;
+			this.AutoScroll = true;
+			this.DoubleBuffered = true;
 
 			if (data != null)
 			{
-				this.richTextBoxHex.Text = FormatHexLines(data);
+				m_astrLines = FormatHexLines(data);
 				if (highlight != null)
 				{
-					MarkBytes(data.Length, highlight.i32Offset, highlight.i32Length);
+					m_i32HighlightStart = Math.Max(0, highlight.i32Offset);
+					m_i32HighlightEnd = Math.Min(data.Length, highlight.i32Offset + highlight.i32Length);
 				}
 			}
-			Show();
+
+			// The font is fixed pitch, so every character takes the same cell.
+			using (Graphics g = CreateGraphics())
+			{
+				SizeF textSize = g.MeasureString("0000000000", m_fontHex, PointF.Empty, StringFormat.GenericTypographic);
+				m_charSize = new SizeF(textSize.Width / 10, m_fontHex.GetHeight(g));
+			}
+			this.AutoScrollMinSize = new Size((int)((ASCII_COLUMN_START + BYTES_PER_LINE) * m_charSize.Width), (int)(m_astrLines.Length * m_charSize.Height));
+			PacketDetailsForm.ShowInPanel(this, hexViewerPanel);
+		}
+
+		/// <summary>
+		/// The lines shown.
+		/// </summary>
+		internal string[] Lines
+		{
+			get { return m_astrLines; }
 		}
 
 		/// <summary>
 		/// One line per 16 bytes: a 4 digit hex offset, the bytes in hex and their printable
 		/// ASCII characters ('.' for the others).
 		/// </summary>
-		private static string FormatHexLines(byte[] data)
+		private static string[] FormatHexLines(byte[] data)
 		{
-			StringBuilder sb = new StringBuilder();
-			for (int i32LineStart = 0; i32LineStart < data.Length; i32LineStart += BYTES_PER_LINE)
+			string[] astrLines = new string[(data.Length + BYTES_PER_LINE - 1) / BYTES_PER_LINE];
+			for (int i32Line = 0; i32Line < astrLines.Length; i32Line++)
 			{
+				StringBuilder sb = new StringBuilder();
 				StringBuilder sbAscii = new StringBuilder();
-				sb.AppendFormat("{0:X4}  ", i32LineStart);
-				for (int i = i32LineStart; i < i32LineStart + BYTES_PER_LINE; i++)
+				sb.AppendFormat("{0:X4}  ", i32Line * BYTES_PER_LINE);
+				for (int i = i32Line * BYTES_PER_LINE; i < (i32Line + 1) * BYTES_PER_LINE; i++)
 				{
 					if (i < data.Length)
 					{
@@ -69,31 +81,30 @@ namespace BRIVIREN.UsbAnalyzer
 						sb.Append("   ");
 					}
 				}
-				sb.Append(' ').Append(sbAscii).Append('\n');
+				astrLines[i32Line] = sb.Append(' ').Append(sbAscii).ToString();
 			}
-			return sb.ToString();
+			return astrLines;
 		}
 
 		/// <summary>
-		/// Marks the highlighted bytes in both the hex and the ASCII column.
+		/// Draws the lines, with the highlighted bytes marked in both the hex and the ASCII column.
 		/// </summary>
-		private void MarkBytes(int i32DataLength, int i32Offset, int i32Length)
+		protected override void OnPaint(PaintEventArgs e)
 		{
-			int i32End = Math.Min(i32DataLength, i32Offset + i32Length);
-			for (int i = Math.Max(0, i32Offset); i < i32End; i++)
+			base.OnPaint(e);
+			Graphics g = e.Graphics;
+			g.TranslateTransform(this.AutoScrollPosition.X, this.AutoScrollPosition.Y);
+			for (int i = m_i32HighlightStart; i < m_i32HighlightEnd; i++)
 			{
-				int i32LineStart = this.richTextBoxHex.GetFirstCharIndexFromLine(i / BYTES_PER_LINE);
+				float fTop = (i / BYTES_PER_LINE) * m_charSize.Height;
 				int i32Column = i % BYTES_PER_LINE;
-				MarkText(i32LineStart + HEX_COLUMN_START + i32Column * 3, 2);
-				MarkText(i32LineStart + ASCII_COLUMN_START + i32Column, 1);
+				g.FillRectangle(Brushes.Yellow, (HEX_COLUMN_START + i32Column * 3) * m_charSize.Width, fTop, 2 * m_charSize.Width, m_charSize.Height);
+				g.FillRectangle(Brushes.Yellow, (ASCII_COLUMN_START + i32Column) * m_charSize.Width, fTop, m_charSize.Width, m_charSize.Height);
 			}
-			this.richTextBoxHex.Select(0, 0);
-		}
-
-		private void MarkText(int i32Start, int i32Length)
-		{
-			this.richTextBoxHex.Select(i32Start, i32Length);
-			this.richTextBoxHex.SelectionBackColor = Color.Yellow;
+			for (int i32Line = 0; i32Line < m_astrLines.Length; i32Line++)
+			{
+				g.DrawString(m_astrLines[i32Line], m_fontHex, SystemBrushes.WindowText, 0, i32Line * m_charSize.Height, StringFormat.GenericTypographic);
+			}
 		}
 	}
 }

@@ -18,14 +18,20 @@ namespace BRIVIREN.UsbAnalyzer
 			this.listViewDetails.Dock = DockStyle.Fill;
 			this.Controls.Add(this.listViewDetails);
 			this.Text = title;
+			ShowInPanel(this, detailsPanel);
+		}
 
-			// Only one details form is shown at a time.
-			detailsPanel.Controls.Clear();
-			this.TopLevel = false;
-			this.FormBorderStyle = FormBorderStyle.None;
-			this.Parent = detailsPanel;
-			this.Dock = DockStyle.Fill;
-			Show();
+		/// <summary>
+		/// Shows a pane form filling the panel, in place of what the panel showed before.
+		/// </summary>
+		internal static void ShowInPanel(Form paneForm, Panel panel)
+		{
+			panel.Controls.Clear();
+			paneForm.TopLevel = false;
+			paneForm.FormBorderStyle = FormBorderStyle.None;
+			paneForm.Parent = panel;
+			paneForm.Dock = DockStyle.Fill;
+			paneForm.Show();
 		}
 
 		/// <summary>

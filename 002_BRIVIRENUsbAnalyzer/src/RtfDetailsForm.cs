@@ -29,13 +29,7 @@ namespace BRIVIREN.UsbAnalyzer
 			}
 			this.Controls.Add(this.richTextBox);
 			this.Text = title;
-
-			detailsPanel.Controls.Clear();
-			this.TopLevel = false;
-			this.FormBorderStyle = FormBorderStyle.None;
-			this.Parent = detailsPanel;
-			this.Dock = DockStyle.Fill;
-			Show();
+			PacketDetailsForm.ShowInPanel(this, detailsPanel);
 		}
 	}
 }

@@ -75,7 +75,7 @@ namespace BRIVIREN.UsbAnalyzer.Tests
                     foreach (Control child in c.Controls) stack.Push(child);
                 }
                 Assert.Contains(panes, c => c is PacketDetailsForm);
-                Assert.Contains("12 01 00 02", panes.OfType<HexViewerForm>().Single().Controls[0].Text);
+                Assert.Contains("12 01 00 02", panes.OfType<HexViewerForm>().Single().Lines[0]);
             }
         }
 

@@ -83,7 +83,7 @@ namespace BRIVIREN.UsbAnalyzer.Tests
                         ListView grid = (ListView)detailsForm.Controls[0];
                         Assert.NotEmpty(grid.Items);
                         HexViewerForm hexForm = Assert.IsType<HexViewerForm>(Assert.Single(hex.Controls.Cast<Control>()));
-                        Assert.Contains("AB", hexForm.Controls[0].Text);
+                        Assert.Contains("41 42", hexForm.Lines[0]);
                     }
                 }
                 finally
