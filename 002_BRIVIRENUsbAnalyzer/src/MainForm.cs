@@ -916,9 +916,9 @@ namespace BRIVIREN.UsbAnalyzer
 			// right
 			// 
 			this.ClientSize = new System.Drawing.Size(1280, 860);
-			SplitContainer splitMain = CreateSplit(this, Orientation.Vertical, 560);
+			SplitContainer splitMain = CreateSplit(this, Orientation.Vertical, 520);
 			SplitContainer splitLeft = CreateSplit(splitMain.Panel1, Orientation.Horizontal, 560);
-			SplitContainer splitRight = CreateSplit(splitMain.Panel2, Orientation.Vertical, 380);
+			SplitContainer splitRight = CreateSplit(splitMain.Panel2, Orientation.Vertical, 330);
 			SplitContainer splitMiddle = CreateSplit(splitRight.Panel1, Orientation.Horizontal, 480);
 			SplitContainer splitNodeFinder = CreateSplit(splitRight.Panel2, Orientation.Horizontal, 320);
 			SplitContainer splitDiscoveredDevices = CreateSplit(splitNodeFinder.Panel2, Orientation.Horizontal, 150);
