@@ -65,17 +65,9 @@ namespace BRIVIREN.UsbAnalyzer.Tests
 
                 VirtualTree mainTree = ApplicationState.MainTreeControl;
                 mainTree.SelectedRow = mainTree.FindRowByIndex(new int[] { items.IndexOf("Device Request (Get Descriptor: Device)") });
-                Func<Control, bool> isPane = c => c is PacketDetailsForm || c is HexViewerForm;
-                List<Control> panes = new List<Control>();
-                Stack<Control> stack = new Stack<Control>(mainForm.Controls.Cast<Control>());
-                while (stack.Count > 0)
-                {
-                    Control c = stack.Pop();
-                    if (isPane(c)) panes.Add(c);
-                    foreach (Control child in c.Controls) stack.Push(child);
-                }
-                Assert.Contains(panes, c => c is PacketDetailsForm);
-                Assert.Contains("12 01 00 02", panes.OfType<HexViewerForm>().Single().Lines[0]);
+                List<Control> controls = MainFormTests.AllControls(mainForm).ToList();
+                Assert.Contains(controls, c => c is PacketDetailsForm);
+                Assert.Contains("12 01 00 02", controls.OfType<HexViewerForm>().Single().Lines[0]);
             }
         }
 

@@ -9,7 +9,7 @@ namespace BRIVIREN.UsbAnalyzer.Tests
 {
     public class MainFormTests
     {
-        private static IEnumerable<Control> AllControls(Control parent)
+        internal static IEnumerable<Control> AllControls(Control parent)
         {
             foreach (Control c in parent.Controls)
             {
