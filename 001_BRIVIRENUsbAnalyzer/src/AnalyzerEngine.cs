@@ -31,6 +31,9 @@ namespace BRIVIREN.UsbAnalyzer
 			public bool         m_bClosed = true;
 			// Set once written; Temp.tnp, temp.dtp and temp.ddi hold it.
 			public int[]        m_ai32TreeNodePath;
+			// A transaction's and its token's, from the device's descriptors.
+			public byte         m_byInterface;
+			public bool         m_bIsoTransaction;
 
 			//--------------------------------------------------------
 			// A packet or an event: one message and what follows it.
@@ -104,12 +107,14 @@ namespace BRIVIREN.UsbAnalyzer
 				}
 			}
 			//--------------------------------------------------------
-			// A transaction's status, from its handshake.
+			// A transaction's status, from its handshake; an
+			// isochronous one with data is OK, as the readers say.
 			//--------------------------------------------------------
 			public string Status
 			{
 				get
 				{
+					if (m_bIsoTransaction && Endpoint != 0 && FindChildNode(s_aDataPacketTypes) != null) return "OK";
 					ParsedNode handshakePacket = FindChildNode(s_aHandshakePacketTypes);
 					if (handshakePacket == null) return "Incomplete";
 					switch (handshakePacket.m_nodeType)
@@ -197,6 +202,8 @@ namespace BRIVIREN.UsbAnalyzer
 		private int[][]    m_aai32DeviceRequestPaths = new int[128][];
 		private byte[]     m_abySequenceNumbers = new byte[128];
 		private Hashtable  m_htStrings = new Hashtable();
+		// The configurations read and the endpoints in use, by device address.
+		private Device[]   m_aDevices = new Device[128];
 
 		private object        m_objRunLock = new object();
 		private volatile bool m_bStopRequested;
@@ -560,7 +567,11 @@ namespace BRIVIREN.UsbAnalyzer
 			m_prePacket = null;
 			m_transaction = null;
 			if (prePacket != null) m_AddItem(prePacket);
-			if (transaction != null) m_AddItem(transaction);
+			if (transaction != null)
+			{
+				m_SetInterface(transaction);
+				m_AddItem(transaction);
+			}
 		}
 		//--------------------------------------------------------------------------------------------
 		// A SETUP starts a device request; the data- and status-stage IN and OUT transactions to the
@@ -595,6 +606,7 @@ namespace BRIVIREN.UsbAnalyzer
 					bool bStatusStage = (itemNode.m_nodeType == TreeNodeType.TreeNodeOutTransaction) == m_IsStatusStageOut(deviceRequest);
 					if (itemNode.Status == "STALL" || (itemNode.Status == "ACK" && bStatusStage))
 					{
+						if (itemNode.Status == "ACK") m_UpdateDevice(deviceRequest);
 						m_CloseDeviceRequest(deviceRequest);
 					}
 					return;
@@ -626,6 +638,129 @@ namespace BRIVIREN.UsbAnalyzer
 		{
 			deviceRequest.m_bClosed = true;
 			m_alDeviceRequests.Remove(deviceRequest);
+		}
+		//--------------------------------------------------------------------------------------------
+		// A completed GET_DESCRIPTOR of a configuration keeps it with its interfaces and endpoints;
+		// SET_CONFIGURATION and SET_INTERFACE select which are in use. Until then the first
+		// configuration read and alternate setting 0 are.
+		//--------------------------------------------------------------------------------------------
+		private void m_UpdateDevice(ParsedNode deviceRequest)
+		{
+			byte[] abySetup = ((ParsedNode)deviceRequest.m_alChildNodes[0]).Payload;
+			if (abySetup.Length != 8) return;
+
+			Device device = m_aDevices[deviceRequest.Device];
+			if (abySetup[0] == 0x80 && abySetup[1] == (byte)StandardRequestCode.GetDescriptor && abySetup[3] == (byte)DescriptorType.Configuration)
+			{
+				Configuration configuration = m_ReadConfiguration(m_GetDataStage(deviceRequest));
+				if (configuration == null) return;
+				if (device == null)
+				{
+					device = new Device(deviceRequest.m_linkSpeed.ToString(), 0);
+					m_aDevices[deviceRequest.Device] = device;
+				}
+				device.Configurations[configuration.ConfigurationValue] = configuration;
+				if (device.CurrentConfiguration == 0 || device.CurrentConfiguration == configuration.ConfigurationValue)
+				{
+					m_SelectConfiguration(device, configuration.ConfigurationValue);
+				}
+			}
+			else if (device == null)
+			{
+				return;
+			}
+			else if (abySetup[0] == 0x00 && abySetup[1] == (byte)StandardRequestCode.SetConfiguration)
+			{
+				m_SelectConfiguration(device, abySetup[2]);
+			}
+			else if (abySetup[0] == 0x01 && abySetup[1] == (byte)StandardRequestCode.SetInterface)
+			{
+				Configuration configuration = device.Configurations[device.CurrentConfiguration] as Configuration;
+				Interface intface = (configuration == null) ? null : configuration.Interfaces[String.Format("{0}_{1}", abySetup[4], abySetup[2])] as Interface;
+				if (intface != null) m_SelectInterface(device, intface);
+			}
+		}
+		//--------------------------------------------------------------------------------------------
+		// The configuration descriptor, then each interface descriptor with the endpoint descriptors
+		// after it; null when the data is no configuration.
+		//--------------------------------------------------------------------------------------------
+		private static Configuration m_ReadConfiguration(byte[] abyData)
+		{
+			if (abyData.Length < 2 || abyData[1] != (byte)DescriptorType.Configuration) return null;
+
+			Configuration configuration = new Configuration();
+			for (int i32Offset = 0; abyData.Length - i32Offset >= 2 && abyData[i32Offset] >= 2; i32Offset += abyData[i32Offset])
+			{
+				byte[] abyDescriptor = new byte[Math.Min(abyData[i32Offset], abyData.Length - i32Offset)];
+				Array.Copy(abyData, i32Offset, abyDescriptor, 0, abyDescriptor.Length);
+				switch ((DescriptorType)abyDescriptor[1])
+				{
+					case DescriptorType.Configuration:
+						configuration.InitFromDescriptorData(abyDescriptor);
+						break;
+					case DescriptorType.Interface:
+						Interface intface = new Interface();
+						intface.InitFromDescriptorData(abyDescriptor);
+						configuration.CurrentInterface = String.Format("{0}_{1}", intface.InterfaceNumber, intface.AlternateSetting);
+						configuration.Interfaces[configuration.CurrentInterface] = intface;
+						break;
+					case DescriptorType.Endpoint:
+						Interface currentInterface = configuration.Interfaces[configuration.CurrentInterface] as Interface;
+						if (currentInterface == null) break;
+						Endpoint endpoint = new Endpoint();
+						endpoint.InitFromDescriptorData(abyDescriptor);
+						currentInterface.Endpoints[endpoint.EndpointAddress] = endpoint;
+						break;
+				}
+			}
+			return configuration;
+		}
+		//--------------------------------------------------------------------------------------------
+		// The device's endpoint table holds, by endpoint address, the interface in use that has it.
+		//--------------------------------------------------------------------------------------------
+		private static void m_SelectConfiguration(Device device, byte byConfigurationValue)
+		{
+			device.CurrentConfiguration = byConfigurationValue;
+			device.Endpoints.Clear();
+			Configuration configuration = device.Configurations[byConfigurationValue] as Configuration;
+			if (configuration == null) return;
+			foreach (Interface intface in configuration.Interfaces.Values)
+			{
+				if (intface.AlternateSetting == 0) m_SelectInterface(device, intface);
+			}
+		}
+		//--------------------------------------------------------------------------------------------
+		//--------------------------------------------------------------------------------------------
+		private static void m_SelectInterface(Device device, Interface intface)
+		{
+			foreach (byte byEndpointAddress in new ArrayList(device.Endpoints.Keys))
+			{
+				if (((Interface)device.Endpoints[byEndpointAddress]).InterfaceNumber == intface.InterfaceNumber)
+				{
+					device.Endpoints.Remove(byEndpointAddress);
+				}
+			}
+			foreach (byte byEndpointAddress in intface.Endpoints.Keys)
+			{
+				device.Endpoints[byEndpointAddress] = intface;
+			}
+		}
+		//--------------------------------------------------------------------------------------------
+		// The interface that has the endpoint a transaction addresses (IN 0x80 | endpoint, OUT
+		// endpoint), and whether that endpoint is isochronous; endpoint 0 and unknown endpoints
+		// stay interface 0 and not isochronous.
+		//--------------------------------------------------------------------------------------------
+		private void m_SetInterface(ParsedNode transaction)
+		{
+			ParsedNode tokenPacket = transaction.TokenPacket;
+			if (tokenPacket == null || transaction.Endpoint == 0 || m_aDevices[transaction.Device] == null) return;
+
+			byte byEndpointAddress = (byte)(transaction.Endpoint | ((tokenPacket.m_nodeType == TreeNodeType.TreeNodeInPacket) ? 0x80 : 0));
+			Interface intface = m_aDevices[transaction.Device].Endpoints[byEndpointAddress] as Interface;
+			if (intface == null) return;
+			Endpoint endpoint = (Endpoint)intface.Endpoints[byEndpointAddress];
+			transaction.m_byInterface = tokenPacket.m_byInterface = intface.InterfaceNumber;
+			transaction.m_bIsoTransaction = tokenPacket.m_bIsoTransaction = (endpoint.Attributes_TransferType == EndpointTransferType.Isochronous);
 		}
 		//--------------------------------------------------------------------------------------------
 		// Consecutive like IN, OUT or PING transactions (same device, endpoint and status), SOFs or
@@ -792,7 +927,7 @@ namespace BRIVIREN.UsbAnalyzer
 				ai32ChildTreeNodePath[i32Depth] = alChildNodeObjects.Count;
 				alChildNodeObjects.Add(m_WriteNode(childNode, ai32ChildTreeNodePath, i32Depth + 1));
 			}
-			return new NodeObject(m_bwNdsStream, node.m_nodeType, node.m_linkSpeed, 0, false, node.m_byMicroFrameNo,
+			return new NodeObject(m_bwNdsStream, node.m_nodeType, node.m_linkSpeed, node.m_byInterface, node.m_bIsoTransaction, node.m_byMicroFrameNo,
 				node.m_i64AtmStreamPosition, alChildNodeObjects);
 		}
 		//--------------------------------------------------------------------------------------------

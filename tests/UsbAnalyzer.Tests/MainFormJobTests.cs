@@ -71,6 +71,42 @@ namespace BRIVIREN.UsbAnalyzer.Tests
             }
         }
 
+        /// <summary>
+        /// Device 5's configuration puts bulk endpoints 0x01 and 0x81 on interface 0 and an
+        /// isochronous IN 0x82 on interface 1; after SET_CONFIGURATION 1 the tree shows each
+        /// transaction's interface, and the isochronous IN without a handshake as OK.
+        /// </summary>
+        [Fact]
+        public void OpenCapture_ShowsTheInterfaceAndIsochronousStatusFromTheDescriptors()
+        {
+            byte[] abyConfiguration = {
+                0x09, 0x02, 0x30, 0x00, 0x02, 0x01, 0x00, 0x80, 0x32,
+                0x09, 0x04, 0x00, 0x00, 0x02, 0xFF, 0x00, 0x00, 0x00,
+                0x07, 0x05, 0x01, 0x02, 0x40, 0x00, 0x00,
+                0x07, 0x05, 0x81, 0x02, 0x40, 0x00, 0x00,
+                0x09, 0x04, 0x01, 0x00, 0x01, 0xFF, 0x00, 0x00, 0x00,
+                0x07, 0x05, 0x82, 0x01, 0x40, 0x00, 0x01 };
+            RawCapture raw = new RawCapture().Event(224).Wait(100).RxCmd(0x0D).Event(15);
+            raw.ControlRead(5, new byte[] { 0x80, 0x06, 0x00, 0x02, 0x00, 0x00, 0x30, 0x00 }, abyConfiguration);
+            raw.Setup(5, 0x00, 0x09, 0x01, 0x00, 0x00, 0x00, 0x00, 0x00).In(5, 0, RawCapture.DATA1, new byte[0], RawCapture.ACK);
+            raw.Out(5, 1, RawCapture.DATA0, new byte[] { 1, 2 }, RawCapture.ACK).In(5, 1, 0, null, RawCapture.NAK);
+            raw.Token(RawCapture.IN, 5, 2).DataPacket(RawCapture.DATA0, new byte[] { 3, 4 });
+            using (new TempDirectory())
+            using (MainForm mainForm = new MainForm())
+            {
+                raw.Wait(100).Event(241).Save("iso.usb");
+                mainForm.OpenCapture("iso.usb");
+
+                List<string> items = TopLevelItems();
+                Assert.Equal("Device Request (Set Configuration 1)", items[3]);
+                Assert.Equal(new[] { "OUT Transaction |1|0|ACK", "IN Transaction |1|0|NAK", "IN Transaction |2|1|OK" }, new[] { 4, 5, 6 }.Select(i =>
+                {
+                    TreeNodeObject node = (TreeNodeObject)ApplicationState.MainTreeControl.FindRowByIndex(new int[] { i }).Item;
+                    return string.Join("|", node._Item, node.Endpoint, node.Interface, node.Status);
+                }));
+            }
+        }
+
         [Fact]
         public void LiveCapture_StartPauseResumeStop_ThenSaveAndOpenGivesTheSameTree()
         {

@@ -258,6 +258,42 @@ namespace BRIVIREN.UsbAnalyzer.Tests
 			}
 		}
 
+		// Interface and isochronous bytes: before SET_CONFIGURATION the first configuration read and
+		// alternate setting 0 count, SET_INTERFACE selects another setting, the token's direction
+		// picks the endpoint, and an unknown device stays 0; the filter of Incomplete IN
+		// transactions keeps an isochronous one, which is OK.
+		[Fact]
+		public void TransactionsTakeTheInterfaceAndTransferTypeOfTheSelectedSetting()
+		{
+			byte[] abyConfiguration = {
+				0x09, 0x02, 0x32, 0x00, 0x02, 0x01, 0x00, 0x80, 0x32,
+				0x09, 0x04, 0x00, 0x00, 0x00, 0xFF, 0x00, 0x00, 0x00,
+				0x09, 0x04, 0x01, 0x00, 0x01, 0xFF, 0x00, 0x00, 0x00,
+				0x07, 0x05, 0x82, 0x02, 0x40, 0x00, 0x00,
+				0x09, 0x04, 0x01, 0x01, 0x01, 0xFF, 0x00, 0x00, 0x00,
+				0x07, 0x05, 0x82, 0x01, 0x40, 0x00, 0x01 };
+			RawCapture raw = new RawCapture().Event(224).Wait(100).RxCmd(0x0D).Event(15);
+			raw.ControlRead(5, new byte[] { 0x80, 0x06, 0x00, 0x02, 0x00, 0x00, 0x32, 0x00 }, abyConfiguration);
+			raw.In(5, 2, RawCapture.DATA0, new byte[] { 1 }, RawCapture.ACK).Out(5, 2, RawCapture.DATA0, new byte[] { 1 }, RawCapture.ACK);
+			raw.Setup(5, 0x01, 0x0B, 0x01, 0x00, 0x01, 0x00, 0x00, 0x00).In(5, 0, RawCapture.DATA1, new byte[0], RawCapture.ACK);
+			raw.Token(RawCapture.IN, 5, 2).DataPacket(RawCapture.DATA0, new byte[] { 2 });
+			raw.Token(RawCapture.IN, 6, 2).DataPacket(RawCapture.DATA0, new byte[] { 3 });
+			ApplicationState.AppSettings = new AppSettings { ActiveFilters = 16384u };
+			try
+			{
+				using (ParsedCapture capture = new ParsedCapture(raw.Wait(100).Event(241)))
+				{
+					Assert.Equal(new[] { "IN Transaction |2|1|ACK", "OUT Transaction |2|0|ACK", "Device Request (Set Interface 1)|0|0|OK",
+						"IN Transaction |2|1|OK", "Capture Stopped|||" },
+						Enumerable.Range(3, capture.Root.Count - 3).Select(i => capture.Node(i)).Select(n => string.Join("|", n._Item, n.Endpoint, n.Interface, n.Status)));
+				}
+			}
+			finally
+			{
+				ApplicationState.AppSettings = new AppSettings();
+			}
+		}
+
 		// A request ends at a STALL or a new SETUP; a device descriptor shorter than 18 bytes is
 		// Incomplete (TreeNodeDeviceRequest compared with the wrong _Item text).
 		[Fact]
