@@ -354,10 +354,10 @@ namespace BRIVIREN.UsbAnalyzer
         public override byte[] GetPayLoadBytes()
         {
             InitState();
-            // Assumes the buffer holds at least the two CRC bytes. If it holds fewer, the length
-            // is negative and the array allocation throws.
-            byte[] abyPayLoad = new byte[m_abyDataAndCrc.Length - 2];
-            Array.Copy(m_abyDataAndCrc, abyPayLoad, m_abyDataAndCrc.Length - 2);
+            // Drops the two CRC bytes; with fewer than two bytes there is no data, as in Payload.
+            int iDataLength = (m_abyDataAndCrc.Length >= 2) ? m_abyDataAndCrc.Length - 2 : 0;
+            byte[] abyPayLoad = new byte[iDataLength];
+            Array.Copy(m_abyDataAndCrc, abyPayLoad, iDataLength);
             return abyPayLoad;
         }
         #endregion
@@ -1353,6 +1353,14 @@ namespace BRIVIREN.UsbAnalyzer
             int iUpperSearchLimit = (int)(m_brTnpStream.BaseStream.Length / 25);
 
             return m_GetPathFromStream(i64Timestamp, iLowerSearchLimit, iUpperSearchLimit);
+        }
+
+        /// <summary>
+        /// Closes the path file.
+        /// </summary>
+        public void Close()
+        {
+            m_brTnpStream.Close();
         }
 
         /// <summary>

@@ -119,9 +119,9 @@ namespace BRIVIREN.UsbAnalyzer
 		{
 			get
 			{
-				// Bits 0-4 hold the endpoint number and bit 7 holds the direction. Example: 0x81
+				// Bits 0-3 hold the endpoint number and bit 7 holds the direction. Example: 0x81
 				// gives endpoint 1, IN.
-				byte _byEndpointNumber = (byte)(m_byEndpointAddress & 0x1F);
+				byte _byEndpointNumber = (byte)(m_byEndpointAddress & 0x0F);
 				string strDirection = (m_byEndpointAddress & 0x80) == 0x80 ? "IN" : "OUT";
 				// When the transfer type is Control, only the number is shown and the direction is
 				// left out.
@@ -1082,12 +1082,11 @@ namespace BRIVIREN.UsbAnalyzer
 				m_iSuccessfullyInitializedFields++;
 
 				// With a short buffer the size is capped by the bytes actually present; if the
-				// result is below 2 the cast to byte wraps to a large value and the copy throws,
-				// leaving the raw data empty. Example: length byte 7 and 5 bytes captured gives 5
-				// - 2 = 3 raw bytes.
-				byte byRawDataSize = (byte)(Math.Min(m_byLength, abyDescriptorData.Length) - 2);
-				m_abyRawData = new Byte[byRawDataSize];
-				Array.Copy(abyDescriptorData, 2, m_abyRawData, 0, byRawDataSize);
+				// result is below 2 the size is negative and the allocation throws, leaving the raw
+				// data empty. Example: length byte 7 and 5 bytes captured gives 5 - 2 = 3 raw bytes.
+				int iRawDataSize = Math.Min(m_byLength, abyDescriptorData.Length) - 2;
+				m_abyRawData = new Byte[iRawDataSize];
+				Array.Copy(abyDescriptorData, 2, m_abyRawData, 0, iRawDataSize);
 			}
 			catch (System.Exception _exception)
 			{
@@ -1449,7 +1448,10 @@ namespace BRIVIREN.UsbAnalyzer
 	{
 		byte m_byLength;
 		byte m_byDescriptorType;
-		ushort[] m_aui16LanguageIds;
+		/// <summary>
+		/// Starts empty, so a descriptor too short to read lists no languages.
+		/// </summary>
+		ushort[] m_aui16LanguageIds = new ushort[0];
 
 		public StringDescriptorZero(byte[] abyDescriptorData)
 		{
@@ -1464,8 +1466,8 @@ namespace BRIVIREN.UsbAnalyzer
 				// byte, and any odd trailing byte is dropped. Example: 6 bytes give (6 - 2) / 2 =
 				// 2 language IDs.
 				byte byNumLanguages = (byte)((abyDescriptorData.Length - 2) / 2);
-				// If the buffer is shorter than 2 bytes, a read above throws first and this array
-				// is never created, so the properties that read it would fail on a null array.
+				// If the buffer is shorter than 2 bytes, a read above throws first and the array
+				// stays empty.
 				m_aui16LanguageIds = new ushort[byNumLanguages];
 				for (byte byCurrentLanguage = 0; byCurrentLanguage < byNumLanguages; byCurrentLanguage++)
 				{

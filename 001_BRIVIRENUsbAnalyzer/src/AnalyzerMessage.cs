@@ -99,13 +99,12 @@ namespace BRIVIREN.UsbAnalyzer {
         }
 
         /// <summary>
-        /// StreamWriter.Write writes text, not binary, so this output is not the 10-byte record
-        /// that CreateFromStream reads.
+        /// Writes the 10-byte record that CreateFromStream reads.
         /// </summary>
-        public void WriteStream(StreamWriter streamWriter) {
-            streamWriter.Write(i64AbsoluteTimeStampTicks);
-            streamWriter.Write((byte) payLoadType);
-            streamWriter.Write(byData);
+        public void WriteStream(BinaryWriter binaryWriter) {
+            binaryWriter.Write(i64AbsoluteTimeStampTicks);
+            binaryWriter.Write((byte) payLoadType);
+            binaryWriter.Write(byData);
         }
 
         public static AnalyzerMessage CreateFromStream(BinaryReader br) {

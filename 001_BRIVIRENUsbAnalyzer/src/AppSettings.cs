@@ -68,8 +68,9 @@ namespace BRIVIREN.UsbAnalyzer {
         /// is swallowed and the current values stay.
         /// </summary>
         public void Load() {
+            StreamReader sr = null;
             try {
-                StreamReader sr = new StreamReader("AppSettings.xml");
+                sr = new StreamReader("AppSettings.xml");
                 XmlSerializer xmlSerializer = new XmlSerializer(typeof(AppSettings));
                 // A failed cast gives null, and the next line then throws, which the catch also
                 // absorbs.
@@ -86,6 +87,10 @@ namespace BRIVIREN.UsbAnalyzer {
                 m_strOpenSaveDirectory      = appSettings.m_strOpenSaveDirectory;
                 m_bDisablePulldownsBeforeChirp = appSettings.m_bDisablePulldownsBeforeChirp;
             } catch (Exception ) {
+                // A file that cannot be read is closed all the same, so that Save can replace it.
+                if (sr != null) {
+                    sr.Close();
+                }
             }
         }
 

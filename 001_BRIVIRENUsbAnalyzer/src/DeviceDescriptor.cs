@@ -91,9 +91,8 @@ namespace BRIVIREN.UsbAnalyzer {
 		}
 		public string DeviceClass_Value {
 			get {
-				// Any class other than 255 is described as defined at interface level, including
-				// non-zero standard classes.
-				return (m_byDeviceClass == 255) ? "Vendor-specific device class." : "Device Class defined at interface level";
+				// Class 0 leaves the class to each interface; a standard class is shown as its number.
+				return (m_byDeviceClass == 255) ? "Vendor-specific device class." : (m_byDeviceClass == 0) ? "Device Class defined at interface level" : DeviceClass_Decimal;
 			}
 		}
 		public string DeviceSubClass_Value {
@@ -116,20 +115,21 @@ namespace BRIVIREN.UsbAnalyzer {
 				// Each pass reads one id up to '|' and one name up to the line feed.
 				while(fs.Position < fs.Length) {
 					ArrayList arrayList = new ArrayList();
-					byte byInRead = (byte) fs.ReadByte();
-					while(byInRead != '|') {
-						arrayList.Add(byInRead);
-						byInRead = (byte) fs.ReadByte();
+					// ReadByte gives -1 at the end of the file, which ends a line as well.
+					int iInRead = fs.ReadByte();
+					while(iInRead != '|' && iInRead != -1) {
+						arrayList.Add((byte) iInRead);
+						iInRead = fs.ReadByte();
 					}
 					System.Text.ASCIIEncoding asci = new System.Text.ASCIIEncoding();
 					byte[] aby = (byte[]) arrayList.ToArray(typeof(byte));
 					string strVendorId = asci.GetString(aby);
 
 					arrayList.Clear();
-					byInRead = (byte) fs.ReadByte();
-					while(byInRead != 0x0a) {
-						arrayList.Add(byInRead);
-						byInRead = (byte) fs.ReadByte();
+					iInRead = fs.ReadByte();
+					while(iInRead != 0x0a && iInRead != -1) {
+						arrayList.Add((byte) iInRead);
+						iInRead = fs.ReadByte();
 					}
 					aby = (byte[]) arrayList.ToArray(typeof(byte));
 					string strVendorName = asci.GetString(aby);
@@ -151,7 +151,8 @@ namespace BRIVIREN.UsbAnalyzer {
 		}
 		public string BcdDevice_Value {
 			get {
-				return string.Format("{0}.{1}.{2}", (m_ui16BcdDevice >> 8) & 0xFF, (m_ui16BcdDevice >> 4) & 0xF, (m_ui16BcdDevice & 0xF));
+				// The major part is two BCD digits, so it is shown in hex, e.g. 0x1000 gives "10.0.0".
+				return string.Format("{0:X}.{1}.{2}", (m_ui16BcdDevice >> 8) & 0xFF, (m_ui16BcdDevice >> 4) & 0xF, (m_ui16BcdDevice & 0xF));
 			}
 		}
 		public string IManufacturer_Value {

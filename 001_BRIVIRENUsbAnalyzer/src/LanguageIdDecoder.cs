@@ -15,35 +15,40 @@ namespace BRIVIREN.UsbAnalyzer {
 			FileStream fs = new FileStream(strLanguageIdFile, FileMode.Open, FileAccess.Read);
 			BinaryReader br = new BinaryReader(fs);
 			
-			while(fs.Position < fs.Length) {
-				// Each line begins with a 7-byte prefix whose bytes 2..5 are the hex ID.
-				byte[] aby = br.ReadBytes(7);
+			// The file is closed also when a line cannot be read or added.
+			try {
+				while(fs.Position < fs.Length) {
+					// Each line begins with a 7-byte prefix whose bytes 2..5 are the hex ID.
+					byte[] aby = br.ReadBytes(7);
 
-				System.Text.ASCIIEncoding asci = new System.Text.ASCIIEncoding();				
-				string strLanguageId = asci.GetString(aby, 2, 4);
+					System.Text.ASCIIEncoding asci = new System.Text.ASCIIEncoding();				
+					string strLanguageId = asci.GetString(aby, 2, 4);
 
-				ArrayList arrayList = new ArrayList();
-				byte byInRead;
-				do {
-					byInRead = (byte) fs.ReadByte();
-					arrayList.Add(byInRead);
-				} while( byInRead != 0x0a);
+					ArrayList arrayList = new ArrayList();
+					// ReadByte gives -1 at the end of the file, which ends the last line as well.
+					int iInRead = fs.ReadByte();
+					while( iInRead != 0x0a && iInRead != -1) {
+						arrayList.Add((byte) iInRead);
+						iInRead = fs.ReadByte();
+					}
 
-				aby = (byte[]) arrayList.ToArray(typeof(byte));
-				// The last two bytes, the line end, are dropped from the name.
-				string strLanguage = asci.GetString(aby, 0, aby.Length-2);
+					aby = (byte[]) arrayList.ToArray(typeof(byte));
+					// The line end, CR LF, is left out of the name; the last line may lack it.
+					string strLanguage = asci.GetString(aby).TrimEnd('\r');
 
-				// A duplicate ID in the file makes Add throw and aborts the load.
-				m_stringDictionary.Add(strLanguageId, strLanguage);
+					// A duplicate ID in the file makes Add throw and aborts the load.
+					m_stringDictionary.Add(strLanguageId, strLanguage);
 
+				}
+			} finally {
+				fs.Close();
 			}
-
-			fs.Close();
 		}
 
 		public string GetLanguageFromLangId(string strLangId) {
 			try {
-				return m_stringDictionary[strLangId];
+				// The indexer gives null for an ID that the file does not hold.
+				return m_stringDictionary[strLangId] ?? "Unknown";
 			} catch(System.Exception) {
 				return "Unknown";
 			}

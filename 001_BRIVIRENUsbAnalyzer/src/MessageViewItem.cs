@@ -19,6 +19,7 @@ namespace BRIVIREN.UsbAnalyzer {
             long i64AbsoluteTimeStampTicks = m_msg.i64AbsoluteTimeStampTicks;
             TreeNodePathRetriever treeNodePathRetriever = new TreeNodePathRetriever();
             int[] iRowPath = treeNodePathRetriever.Find(i64AbsoluteTimeStampTicks);
+            treeNodePathRetriever.Close();
             if (iRowPath != null)
             {
                 Infralution.Controls.VirtualTree.VirtualTree virtualTree = ApplicationState.MainTreeControl;

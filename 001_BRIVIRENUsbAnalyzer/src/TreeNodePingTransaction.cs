@@ -35,8 +35,6 @@ namespace BRIVIREN.UsbAnalyzer
 		public override void DisplayDetailsPane(Panel detailsPanel)
 		{
 			String strResource;									//Name of the embedded file to display
-			// STALL can be returned by Status but has no case of its own, so it shows the
-			// Incomplete resource.
 			switch (Status)										//Select resource using status
 			{
 				case "ACK":
@@ -44,6 +42,9 @@ namespace BRIVIREN.UsbAnalyzer
 					break;
 				case "NAK":
 					strResource = "BRIVIREN.UsbAnalyzer.Resources.PingTransactionNak.rtf";
+					break;
+				case "STALL":
+					strResource = "BRIVIREN.UsbAnalyzer.Resources.PingTransactionStall.rtf";
 					break;
 				default:
 					strResource = "BRIVIREN.UsbAnalyzer.Resources.PingTransactionIncomplete.rtf";

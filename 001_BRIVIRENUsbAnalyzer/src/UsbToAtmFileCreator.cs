@@ -36,8 +36,9 @@ namespace BRIVIREN.UsbAnalyzer {
             m_inputStream.Close();
             m_inputStream.Dispose();
 
-            // The output is closed without joining the worker thread, so buffered records may be
-            // lost.
+            // The output is closed only once the worker has left, so the records it wrote reach
+            // the file.
+            m_workerThread.Join();
             m_outputStream.Close();
             m_outputStream.Dispose();
         }

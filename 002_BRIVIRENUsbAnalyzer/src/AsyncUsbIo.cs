@@ -75,15 +75,18 @@ namespace BRIVIREN.UsbAnalyzer
             // create and insert event handle in overlapped buffer
             OVERLAPPED *pOverlapped            = (OVERLAPPED *) m_gchOverLappedBuf.AddrOfPinnedObject();
             // A manual-reset, initially unsignalled event with no name, which WaitForXfer waits
-            // on. It is never closed here.
+            // on. The destructor closes it.
             pOverlapped->hEvent                = PInvoke.CreateEvent(0, 0, 0, 0);
         }
 
         /// <summary>
         /// Class destructor
         /// </summary>
-        ~AsyncUsbIo()
+        unsafe ~AsyncUsbIo()
         {            
+            OVERLAPPED *pOverlapped            = (OVERLAPPED *) m_gchOverLappedBuf.AddrOfPinnedObject();
+            PInvoke.CloseHandle(pOverlapped->hEvent);
+
             // The handles are freed only when the finalizer runs, so the buffers stay pinned for
             // the object's whole lifetime.
             m_gchDataBuf.Free();

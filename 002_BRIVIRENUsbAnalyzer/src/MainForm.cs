@@ -412,7 +412,15 @@ namespace BRIVIREN.UsbAnalyzer
 			if (searchTextBox.Text.Length > 0 && m_strRawCaptureFile != null)
 			{
 				// The items of the combo box follow the order of SearchType.
-				Search((SearchType)searchTypeComboBox.SelectedIndex, caseInsensitiveCheckBox.Checked, searchTextBox.Text);
+				try
+				{
+					Search((SearchType)searchTypeComboBox.SelectedIndex, caseInsensitiveCheckBox.Checked, searchTextBox.Text);
+				}
+				catch (Exception exception)
+				{
+					// The search helper could not be started, or ended without its results file.
+					MessageBox.Show(this, "The search could not be run: " + exception.Message, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+				}
 			}
 		}
 

@@ -116,6 +116,8 @@ namespace BRIVIREN.UsbAnalyzer
 			virtualTree1.SuspendLayout();
 			Row rowProtocolViewItemNode = virtualTree1.FindRowByIndex(aiIndexPath);
 			virtualTree1.SelectedItem = rowProtocolViewItemNode.Item;
+			// An item that was selected already raises no SelectionChanged to clear the flag.
+			m_bSkipMainTreeNodeSelection = false;
 
 			Row rowSelected = virtualTree1.SelectedRow;
 			if (rowSelected != null)
@@ -155,6 +157,8 @@ namespace BRIVIREN.UsbAnalyzer
 					m_bSkipProtocolNodeSelection = true;
 					MessageViewItem messageViewItem = (MessageViewItem)virtualTree.SelectedItem;
 					messageViewItem.SelectMainTreeNodeWithSameTimestamp();
+					// Cleared here too, for a main tree node that was selected already.
+					m_bSkipProtocolNodeSelection = false;
 				}
 			}
 			// Cleared whether or not the event was suppressed, so a later user selection is

@@ -154,14 +154,20 @@ namespace BRIVIREN.UsbAnalyzer
         {
             TextBox textBox = e.Control as TextBox;
             // Commas are removed so a value that was shown with the N0 group separators can be
-            // parsed again after an edit. Empty or non-numeric text makes long.Parse throw.
+            // parsed again after an edit.
             string newValuestring = textBox.Text.Replace(",", "");
                 // Clip the current value we read back from the TextBox if it
-                // exceeds 10 characters.  This prevents the long.Parse that
+                // exceeds 10 characters.  This prevents the long.TryParse that
                 // follows from overflowing.
-            long newValue = long.Parse(newValuestring.Length > 10 ? newValuestring.Substring(0,10) : newValuestring);
+            long newValue;
+            // Empty or non-numeric text restores the Current text and does not move the node.
+            if (!long.TryParse(newValuestring.Length > 10 ? newValuestring.Substring(0,10) : newValuestring, out newValue))
+            {
+                textBox.Text = m_selectedNodeFinderTreeObject.Current;
+                return;
+            }
             // The entry is clipped twice before it reaches SetCurrentIndex. Cutting to 10
-            // characters keeps long.Parse in range, because 9,999,999,999 fits a long. This clamp
+            // characters keeps the parse in range, because 9,999,999,999 fits a long. This clamp
             // then caps it at int.MaxValue. For example, "12,345,678,901" loses its commas, is cut
             // to 1234567890 and passes the clamp unchanged. "9999999999" becomes 2147483647.
             // Negative input is passed through as is.

@@ -477,6 +477,8 @@ namespace BRIVIREN.UsbAnalyzer
 					// The loop must break right after Remove, because the ArrayList enumerator
 					// throws if it advances after the list has changed.
 					this.m_alSearchResults.Remove(sri);
+					// Previous, Next and Current move on to the first result left, if any.
+					this.m_selectedSearchResultsItem = (this.m_alSearchResults.Count > 0) ? (SearchResultsItem) this.m_alSearchResults[0] : null;
 					sri.ClearDataPacketHighlightings();
 					this.virtualTreeSearchResults.UpdateRowData();
 					break;

@@ -225,13 +225,12 @@ namespace BRIVIREN.UsbAnalyzer
             info.WindowStyle      = ProcessWindowStyle.Hidden;
 
             // spawn the payload search process
-            Process.Start(info);
+            Process process = Process.Start(info);
 
-            // wait till the search results file is created
-            while (!File.Exists(strPdmPathname))
+            // wait till the search results file is created, or till the helper has ended without
+            // it, when opening the file below throws
+            while (!File.Exists(strPdmPathname) && !process.HasExited)
             {
-                // This loop has no timeout; if the helper never creates the file, the UI thread
-                // blocks here.
                 System.Threading.Thread.Sleep(100);
             }
 
@@ -281,6 +280,7 @@ namespace BRIVIREN.UsbAnalyzer
 
                     // fetch the tree node path that this search result belongs to
                     TreeNodePathItem treeNodePathItem = TreeNodePathItem.CreateFromDtpStream(brTempDtp);
+                    brTempDtp.Close();
 
                     // find the tree node with this node path
                     VirtualTree mainTreeControl = ApplicationState.MainTreeControl;
@@ -322,6 +322,8 @@ namespace BRIVIREN.UsbAnalyzer
                             // match at 12, (12-6)/3 gives byte 2, since each byte takes three
                             // characters.
                             i32Offset = tnoMatch.Payload.IndexOf(strHexPayload);
+                            // No node up to the top level shows the pattern: nothing is highlighted.
+                            bHighlight = (i32Offset >= 0);
                             i32Offset -= (tnoMatch.Payload.IndexOf('(') + 1);
                             i32Offset /= 3;
                         }
@@ -430,13 +432,13 @@ namespace BRIVIREN.UsbAnalyzer
                         mainTreeControl.TopRowIndex = i32TopRowIndex;
                     }
 
-                    // This is skipped if an exception is thrown above, which leaves layout
-                    // suspended.
                     mainTreeControl.ResumeLayout();
                 }
             } 
             catch (Exception )
             {
+                // The layout suspended above is resumed also when the row cannot be found.
+                ApplicationState.MainTreeControl.ResumeLayout();
             }
         }
 

@@ -39,6 +39,24 @@ namespace CyUSB
         }
 
         /// <summary>
+        /// Closes an event that CreateEvent returned; false for any other value.
+        /// </summary>
+        public static bool CloseHandle(IntPtr hObject)
+        {
+            lock (s_events)
+            {
+                EventWaitHandle ev;
+                if (!s_events.TryGetValue(hObject, out ev))
+                {
+                    return false;
+                }
+                s_events.Remove(hObject);
+                ev.Close();
+                return true;
+            }
+        }
+
+        /// <summary>
         /// The event behind a handle CreateEvent returned, or null for any other value.
         /// </summary>
         internal static EventWaitHandle GetEvent(IntPtr handle)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Infralution.Controls.VirtualTree;
 using Xunit;
@@ -48,6 +49,26 @@ namespace BRIVIREN.UsbAnalyzer.Tests
                 return items.Count > 0 && items[items.Count - 1] == "Capture Stopped";
             }, "the capture's end marker is not shown");
             return items;
+        }
+
+        /// <summary>
+        /// Types the text into the Current cell of the view's tree and ends the edit as the tree
+        /// does, which raises the editor's GetControlValue; returns the text the cell then shows.
+        /// </summary>
+        private static string EditCurrentCell(Control view, string strText)
+        {
+            VirtualTree tree = MainFormTests.AllControls(view).OfType<VirtualTree>().Single();
+            CellEditor editor = tree.Columns.Cast<Column>().Single(c => c.Name == "colCurrent").CellEditor;
+            editor.Control.Text = strText;
+            try
+            {
+                typeof(CellEditor).GetMethod("RaiseGetControlValue", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, new object[] { editor.Control, strText });
+            }
+            catch (TargetInvocationException e)
+            {
+                throw e.InnerException;
+            }
+            return editor.Control.Text;
         }
 
         [Fact]
@@ -177,6 +198,38 @@ namespace BRIVIREN.UsbAnalyzer.Tests
                 Assert.IsAssignableFrom<TreeNodeDataPacket>(selected);
                 Assert.Equal(2, selected.HighlightRange.i32Offset);
                 Assert.Equal(6, selected.HighlightRange.i32Length);
+
+                // Clearing the first result, which Current goes to, leaves Current to the second.
+                SearchResultsItem second = mainForm.Search(SearchType.Hex, false, "CA FE");
+                WaitFor(() => second.Count == "1", "the second search does not find its hit");
+                SearchResultsForm searchResultsForm = MainFormTests.AllControls(mainForm).OfType<SearchResultsForm>().Single();
+                MainFormTests.AllControls(searchResultsForm).OfType<VirtualTree>().Single().ContextMenuStrip.Items
+                    .Cast<ToolStripItem>().Single(i => i.Text == "Clear this search result").PerformClick();
+                EditCurrentCell(searchResultsForm, "1");
+                Assert.Equal("4 bytes (CA FE BA BE)", ((TreeNodeObject)ApplicationState.MainTreeControl.SelectedItem).Payload);
+            }
+        }
+
+        [Fact]
+        public void NodeFinder_CurrentCellGoesToTheTypedNode_AndKeepsItsPlaceOnTextThatIsNoNumber()
+        {
+            using (new TempDirectory())
+            using (MainForm mainForm = new MainForm())
+            {
+                RawCapture.Sample().Save("sample.usb");
+                mainForm.OpenCapture("sample.usb");
+                TopLevelItems();
+
+                NodeFinderForm nodeFinderForm = MainFormTests.AllControls(mainForm).OfType<NodeFinderForm>().Single();
+                VirtualTree finderTree = MainFormTests.AllControls(nodeFinderForm).OfType<VirtualTree>().Single();
+                finderTree.UpdateRows();
+                finderTree.SelectedRow = finderTree.FindRowByIndex(new int[] { 5 });
+                Assert.Equal("Device Requests", ((NodeFinderTreeObject)finderTree.SelectedItem).Item);
+
+                Assert.Equal("2", EditCurrentCell(nodeFinderForm, "2"));
+                Assert.Equal("Device Request (Get Descriptor: Device)", ((TreeNodeObject)ApplicationState.MainTreeControl.SelectedItem)._Item);
+                Assert.Equal("2", EditCurrentCell(nodeFinderForm, ""));
+                Assert.Equal("2", EditCurrentCell(nodeFinderForm, "abc"));
             }
         }
 

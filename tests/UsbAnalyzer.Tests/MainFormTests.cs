@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Infralution.Controls.VirtualTree;
 using Xunit;
@@ -89,6 +90,42 @@ namespace BRIVIREN.UsbAnalyzer.Tests
                 finally
                 {
                     root.Stop();
+                }
+            }
+        }
+
+        /// <summary>
+        /// The value of a field in the node's details grid.
+        /// </summary>
+        private static string DetailsValue(TreeNodeObject node, string strField)
+        {
+            using (Panel details = new Panel())
+            {
+                node.DisplayDetailsPane(details);
+                ListView grid = (ListView)details.Controls[0].Controls[0];
+                return grid.Items.Cast<ListViewItem>().Single(i => i.Text == strField).SubItems[1].Text;
+            }
+        }
+
+        [Fact]
+        public void DetailsPane_NamesVendorAndLanguage_AlsoWhenTheFilesLastLineHasNoLineEnd()
+        {
+            string strProgramDirectory = Path.GetDirectoryName(typeof(MainForm).Assembly.Location);
+            using (ParsedCapture capture = new ParsedCapture(RawCapture.Sample()))
+            {
+                // 4660 is the sample device's vendor ID 0x1234.
+                File.WriteAllText("usb.if", "4660|Example Corp");
+                File.WriteAllText("usb_langids.txt", "0x0407 German (Standard)\r\n0x0409 English (United States)");
+                ApplicationState.InstallDirectory = System.Environment.CurrentDirectory;
+                try
+                {
+                    Task<string[]> values = Task.Run(() => new[] { DetailsValue(capture.Node(6), "idVendor"), DetailsValue(capture.Node(8), "wLANGID[0]") });
+                    Assert.True(values.Wait(10000), "reading the vendor or language file does not end");
+                    Assert.Equal(new[] { "Example Corp", "English (United States)" }, values.Result);
+                }
+                finally
+                {
+                    ApplicationState.InstallDirectory = strProgramDirectory;
                 }
             }
         }

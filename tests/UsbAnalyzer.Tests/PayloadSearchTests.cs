@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace BRIVIREN.UsbAnalyzer.Tests
@@ -76,6 +77,15 @@ namespace BRIVIREN.UsbAnalyzer.Tests
                     int[] ai32Records = Enumerable.Range(0, 6).Select(i => pdm.ReadInt32()).ToArray();
                     Assert.Equal(new[] { 0, 1, 2, 1, 0, 2 }, ai32Records);
                 }
+
+                // A damaged helper ends without a results file, and the search fails instead of
+                // waiting for it.
+                byte[] abyHelper = File.ReadAllBytes(Path.Combine(ApplicationState.InstallDirectory, "PayloadSearch.exe"));
+                File.WriteAllBytes("PayloadSearch.exe", abyHelper.Take(512).ToArray());
+                ApplicationState.InstallDirectory = temp.Path;
+                Task search = Task.Run(() => new SearchResultsItem().DoSearch(SearchType.Ascii, true, "aB"));
+                Assert.True(((System.IAsyncResult)search).AsyncWaitHandle.WaitOne(30000), "the search waits for ever");
+                Assert.IsType<FileNotFoundException>(search.Exception.InnerException);
             }
         }
 

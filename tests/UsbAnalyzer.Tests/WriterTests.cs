@@ -342,6 +342,7 @@ namespace BRIVIREN.UsbAnalyzer.Tests
 		}
 
 		// The rollover word 0x3FFF 0xFFFF adds 0xFFFFFFF ticks and is no message; Event words are.
+		// A message read from Temp.atm is written back as the same 10-byte record.
 		[Fact]
 		public void RolloverAdvancesTimeAndEventsReachTempAtm()
 		{
@@ -350,6 +351,11 @@ namespace BRIVIREN.UsbAnalyzer.Tests
 				Assert.Equal(20, new FileInfo("Temp.atm").Length);
 				Assert.Equal(new[] { "Capture Started|||", "Capture Stopped|||" }, capture.TopLevelRows());
 				Assert.Equal(0x10000005, capture.Node(1).GetRawTimestamp() - capture.Node(0).GetRawTimestamp());
+
+				byte[] abyAtm = File.ReadAllBytes("Temp.atm");
+				MemoryStream msRecord = new MemoryStream();
+				AnalyzerMessage.CreateFromStream(new BinaryReader(new MemoryStream(abyAtm, 10, 10))).WriteStream(new BinaryWriter(msRecord));
+				Assert.Equal(abyAtm.Skip(10), msRecord.ToArray());
 			}
 		}
 
