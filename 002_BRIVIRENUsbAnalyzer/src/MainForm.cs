@@ -416,10 +416,10 @@ namespace BRIVIREN.UsbAnalyzer
 				{
 					Search((SearchType)searchTypeComboBox.SelectedIndex, caseInsensitiveCheckBox.Checked, searchTextBox.Text);
 				}
-				catch (Exception exception)
+				catch (Exception)
 				{
 					// The search helper could not be started, or ended without its results file.
-					MessageBox.Show(this, "The search could not be run: " + exception.Message, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+					MessageBox.Show(this, "The search could not be run.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
 				}
 			}
 		}

@@ -154,6 +154,9 @@ namespace BRIVIREN.UsbAnalyzer.Tests
 
                         mainForm.SaveCapture("saved.usb");
                         Assert.Equal(tempDirectory.Path, ApplicationState.AppSettings.OpenSaveDirectory);
+                        // Only what the analyzer sent is kept: the capture less its own end marker
+                        // (two words), and the paused, resumed and stopped words.
+                        Assert.Equal(new FileInfo(strPlayback).Length - 4 + 6, new FileInfo("saved.usb").Length);
                         mainForm.OpenCapture(Path.GetFullPath("saved.usb"));
                         Assert.Equal(items, TopLevelItems());
                     }
