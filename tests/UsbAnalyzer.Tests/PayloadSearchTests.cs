@@ -80,11 +80,13 @@ namespace BRIVIREN.UsbAnalyzer.Tests
 
                 // A damaged helper ends without a results file, and the search fails instead of
                 // waiting for it.
-                byte[] abyHelper = File.ReadAllBytes(Path.Combine(ApplicationState.InstallDirectory, "PayloadSearch.exe"));
-                File.WriteAllBytes("PayloadSearch.exe", abyHelper.Take(512).ToArray());
+                string strProgramDirectory = ApplicationState.InstallDirectory;
+                File.WriteAllBytes("PayloadSearch.exe", File.ReadAllBytes(Path.Combine(strProgramDirectory, "PayloadSearch.exe")).Take(512).ToArray());
                 ApplicationState.InstallDirectory = temp.Path;
                 Task search = Task.Run(() => new SearchResultsItem().DoSearch(SearchType.Ascii, true, "aB"));
-                Assert.True(((System.IAsyncResult)search).AsyncWaitHandle.WaitOne(30000), "the search waits for ever");
+                bool bEnded = ((System.IAsyncResult)search).AsyncWaitHandle.WaitOne(30000);
+                ApplicationState.InstallDirectory = strProgramDirectory;
+                Assert.True(bEnded, "the search waits for ever");
                 Assert.IsType<FileNotFoundException>(search.Exception.InnerException);
             }
         }
