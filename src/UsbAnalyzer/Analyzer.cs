@@ -385,13 +385,13 @@ namespace BRIVIREN.UsbAnalyzer
 			ushort ui16Crc16 = CrcCalculator.CalcCrc16ForDataPacket(m_abyDataAndCrc, (uint)m_abyDataAndCrc.Length - 2);
 			bool bValidCrc = (ui16GivenCrc == ui16Crc16);
 
-			string strBytesA = ((ui16Length - 2) == 1 ? "byte" : "bytes");
+			string strBytes = ((ui16Length - 2) == 1 ? "byte" : "bytes");
 
 			ArrayList arrayListOfRows = new ArrayList();
             arrayListOfRows.Add(new DataGridItem("PID", "DATA0", "195", "C3"));
             // The hex column uses {0:X4} on the data length. For example, 5 bytes shows "0005
             // bytes".
-            arrayListOfRows.Add(new DataGridItem("Data", String.Format("{0} {1}", (ui16Length - 2), strBytesA), String.Format("{0} {1}", (ui16Length - 2), strBytesA), String.Format("{0:X4} {1}", (ui16Length - 2), strBytesA)));
+            arrayListOfRows.Add(new DataGridItem("Data", String.Format("{0} {1}", (ui16Length - 2), strBytes), String.Format("{0} {1}", (ui16Length - 2), strBytes), String.Format("{0:X4} {1}", (ui16Length - 2), strBytes)));
             arrayListOfRows.Add(new DataGridItem("CRC-16", (bValidCrc) ? "Valid" : "Not valid!", String.Format("{0:n0}", ui16GivenCrc), String.Format("{0:X4}", ui16GivenCrc)));
 			new PacketDetailsForm(detailsPanel, arrayListOfRows, "DATA0 Packet Details");
 		}
@@ -456,11 +456,11 @@ namespace BRIVIREN.UsbAnalyzer
 			ushort ui16Crc16 = CrcCalculator.CalcCrc16ForDataPacket(m_abyDataAndCrc, (uint)m_abyDataAndCrc.Length - 2);
 			bool bValidCrc = (ui16GivenCrc == ui16Crc16);
 
-			string strBytesA = ((ui16Length - 2) == 1 ? "byte" : "bytes");
+			string strBytes = ((ui16Length - 2) == 1 ? "byte" : "bytes");
 
 			ArrayList arrayListOfRows = new ArrayList();
             arrayListOfRows.Add(new DataGridItem("PID", "DATA1", "75", "4B"));
-            arrayListOfRows.Add(new DataGridItem("Data", String.Format("{0} {1}", (ui16Length - 2), strBytesA), String.Format("{0} {1}", (ui16Length - 2), strBytesA), String.Format("{0:X4} {1}", (ui16Length - 2), strBytesA)));
+            arrayListOfRows.Add(new DataGridItem("Data", String.Format("{0} {1}", (ui16Length - 2), strBytes), String.Format("{0} {1}", (ui16Length - 2), strBytes), String.Format("{0:X4} {1}", (ui16Length - 2), strBytes)));
             arrayListOfRows.Add(new DataGridItem("CRC-16", (bValidCrc) ? "Valid" : "Not valid!", String.Format("{0:n0}", ui16GivenCrc), String.Format("{0:X4}", ui16GivenCrc)));
 			new PacketDetailsForm(detailsPanel, arrayListOfRows, "DATA1 Packet Details");
 		}
@@ -525,11 +525,11 @@ namespace BRIVIREN.UsbAnalyzer
 			ushort ui16Crc16 = CrcCalculator.CalcCrc16ForDataPacket(m_abyDataAndCrc, (uint)m_abyDataAndCrc.Length - 2);
 			bool bValidCrc = (ui16GivenCrc == ui16Crc16);
 
-			string strBytesA = ((ui16Length - 2) == 1 ? "byte" : "bytes");
+			string strBytes = ((ui16Length - 2) == 1 ? "byte" : "bytes");
 
 			ArrayList arrayListOfRows = new ArrayList();
             arrayListOfRows.Add(new DataGridItem("PID", "DATA2", "135", "87"));
-            arrayListOfRows.Add(new DataGridItem("Data", String.Format("{0} {1}", (ui16Length - 2), strBytesA), String.Format("{0} {1}", (ui16Length - 2), strBytesA), String.Format("{0:X4} {1}", (ui16Length - 2), strBytesA)));
+            arrayListOfRows.Add(new DataGridItem("Data", String.Format("{0} {1}", (ui16Length - 2), strBytes), String.Format("{0} {1}", (ui16Length - 2), strBytes), String.Format("{0:X4} {1}", (ui16Length - 2), strBytes)));
             arrayListOfRows.Add(new DataGridItem("CRC-16", (bValidCrc) ? "Valid" : "Not valid!", String.Format("{0:n0}", ui16GivenCrc), String.Format("{0:X4}", ui16GivenCrc)));
 			new PacketDetailsForm(detailsPanel, arrayListOfRows, "DATA2 Packet Details");
 		}
@@ -594,11 +594,11 @@ namespace BRIVIREN.UsbAnalyzer
 			ushort ui16Crc16 = CrcCalculator.CalcCrc16ForDataPacket(m_abyDataAndCrc, (uint)m_abyDataAndCrc.Length - 2);
 			bool bValidCrc = (ui16GivenCrc == ui16Crc16);
 
-			string strBytesA = ((ui16Length - 2) == 1 ? "byte" : "bytes");
+			string strBytes = ((ui16Length - 2) == 1 ? "byte" : "bytes");
 
 			ArrayList arrayListOfRows = new ArrayList();
             arrayListOfRows.Add(new DataGridItem("PID", "MDATA", "15", "0F"));
-            arrayListOfRows.Add(new DataGridItem("Data", String.Format("{0} {1}", (ui16Length - 2), strBytesA), String.Format("{0} {1}", (ui16Length - 2), strBytesA), String.Format("{0:X4} {1}", (ui16Length - 2), strBytesA)));
+            arrayListOfRows.Add(new DataGridItem("Data", String.Format("{0} {1}", (ui16Length - 2), strBytes), String.Format("{0} {1}", (ui16Length - 2), strBytes), String.Format("{0:X4} {1}", (ui16Length - 2), strBytes)));
             arrayListOfRows.Add(new DataGridItem("CRC-16", (bValidCrc) ? "Valid" : "Not valid!", String.Format("{0:n0}", ui16GivenCrc), String.Format("{0:X4}", ui16GivenCrc)));
 			new PacketDetailsForm(detailsPanel, arrayListOfRows, "MDATA Packet Details");
 		}
@@ -1019,7 +1019,7 @@ namespace BRIVIREN.UsbAnalyzer
             UInt16 divisorPoly = 0x5; // polynomial = x^5+x^2+1 generator polynomial for CRC-5 USB
             UInt16 crc = 0x1F; // All crc bits are set to 1 initially
             int inpShifter = 10; // starting bit position of input value (10 bits)
-            int msg_byte = 4; // starting bit position of crc value (5 bits)
+            int crcTopBit = 4; // starting bit position of crc value (5 bits)
 
             while (inpShifter >= 0)
             {
@@ -1027,11 +1027,11 @@ namespace BRIVIREN.UsbAnalyzer
                 // Compares the next input bit with the register's top bit (bit 4). When they
                 // differ, after the shift the polynomial is folded in.
                 t1 = (byte)(((1 << inpShifter) & data) == 0 ? 0 : 1);
-                t2 = (byte)(((1 << msg_byte) & crc) == 0 ? 0 : 1);
+                t2 = (byte)(((1 << crcTopBit) & crc) == 0 ? 0 : 1);
                 // Clearing the consumed input and CRC bits stops them from leaking into higher
                 // bits during later shifts.
                 data ^= (UInt16)(t1 << inpShifter);
-                crc ^= (UInt16)(t2 << msg_byte);
+                crc ^= (UInt16)(t2 << crcTopBit);
                 inpShifter--;
                 crc <<= 1;
                 if (t1 != t2)
@@ -1057,7 +1057,7 @@ namespace BRIVIREN.UsbAnalyzer
             UInt32 crc = 0x1F; // All crc bits are set to 1 initially
             // Processes 19 input bits, from bit 18 down to 0, for the SPLIT token layout.
             int inpShifter = 18; // starting bit position of input value (11 bits for Start-Split and 8 bits for eSS = 19 bits)
-            int msg_byte = 4; // starting bit position of crc value (5 bits)
+            int crcTopBit = 4; // starting bit position of crc value (5 bits)
 
             while (inpShifter >= 0)
             {
@@ -1065,9 +1065,9 @@ namespace BRIVIREN.UsbAnalyzer
                 // The cast comes after 1 << inpShifter. This is fine here because the shift never
                 // goes past bit 18.
                 t1 = (byte)(((UInt32)(1 << inpShifter) & data) == 0 ? 0 : 1);
-                t2 = (byte)(((UInt32)(1 << msg_byte) & crc) == 0 ? 0 : 1);
+                t2 = (byte)(((UInt32)(1 << crcTopBit) & crc) == 0 ? 0 : 1);
                 data ^= (UInt32)t1 << inpShifter;
-                crc ^= (UInt32)t2 << msg_byte;
+                crc ^= (UInt32)t2 << crcTopBit;
                 inpShifter--;
                 crc <<= 1;
                 if (t1 != t2)
@@ -1212,7 +1212,7 @@ namespace BRIVIREN.UsbAnalyzer
         // at the end of the treenode path.
         //
         private int[] m_ai32TreeNodePath = new int[4];
-        private TreeNodeType m_byTreeNodeType;
+        private TreeNodeType m_treeNodeType;
 
 
 
@@ -1231,7 +1231,7 @@ namespace BRIVIREN.UsbAnalyzer
             try
             {
                 newTreeNodePathItem.i64Timestamp = brTnpStream.ReadInt64();
-                newTreeNodePathItem.m_byTreeNodeType = (TreeNodeType)(brTnpStream.ReadByte());
+                newTreeNodePathItem.m_treeNodeType = (TreeNodeType)(brTnpStream.ReadByte());
                 newTreeNodePathItem.m_ai32TreeNodePath[0] = brTnpStream.ReadInt32();
                 newTreeNodePathItem.m_ai32TreeNodePath[1] = brTnpStream.ReadInt32();
                 newTreeNodePathItem.m_ai32TreeNodePath[2] = brTnpStream.ReadInt32();
@@ -1270,7 +1270,7 @@ namespace BRIVIREN.UsbAnalyzer
         /// </summary>
         public bool IsLeafNode()
         {
-            switch (m_byTreeNodeType)
+            switch (m_treeNodeType)
             {
                 case TreeNodeType.TreeNodeAckPacket:
                 case TreeNodeType.TreeNodeData0Packet:
@@ -1339,8 +1339,8 @@ namespace BRIVIREN.UsbAnalyzer
             // Opens the temp path file by relative name, so it resolves against the current
             // working directory. FileShare.ReadWrite lets the writer keep appending while searches
             // read.
-            Stream TempTnpFileStream = new FileStream("Temp.tnp", FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            m_brTnpStream = new BinaryReader(TempTnpFileStream);
+            Stream tempTnpFileStream = new FileStream("Temp.tnp", FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+            m_brTnpStream = new BinaryReader(tempTnpFileStream);
         }
 
         public int[] Find(Int64 i64Timestamp)

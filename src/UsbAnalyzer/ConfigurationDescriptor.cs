@@ -31,8 +31,8 @@ namespace BRIVIREN.UsbAnalyzer
 
         public ConfigurationDescriptor(byte[] abyDescriptorData)
         {
-            MemoryStream msm_stream = new MemoryStream(abyDescriptorData);
-            BinaryReader mbrm_reader = new BinaryReader(msm_stream);
+            MemoryStream msDescriptor = new MemoryStream(abyDescriptorData);
+            BinaryReader brDescriptor = new BinaryReader(msDescriptor);
 
             // Each count update follows its read, so a short buffer leaves the count at the last
             // field fully read and the later fields at zero.
@@ -43,23 +43,23 @@ namespace BRIVIREN.UsbAnalyzer
             // MemoryStream constructor before this block and is not caught.
             try
             {
-                m_byLength = mbrm_reader.ReadByte();
+                m_byLength = brDescriptor.ReadByte();
                 m_iSuccessfullyInitializedFields = 1;
-                m_byDescriptorType = mbrm_reader.ReadByte();
+                m_byDescriptorType = brDescriptor.ReadByte();
                 m_iSuccessfullyInitializedFields = 2;
                 // BinaryReader reads little-endian, matching USB byte order: bytes 0x20 0x00 give
                 // 32.
-                m_ui16TotalLength = mbrm_reader.ReadUInt16();
+                m_ui16TotalLength = brDescriptor.ReadUInt16();
                 m_iSuccessfullyInitializedFields = 3;
-                m_byNumInterfaces = mbrm_reader.ReadByte();
+                m_byNumInterfaces = brDescriptor.ReadByte();
                 m_iSuccessfullyInitializedFields = 4;
-                m_byConfigurationValue = mbrm_reader.ReadByte();
+                m_byConfigurationValue = brDescriptor.ReadByte();
                 m_iSuccessfullyInitializedFields = 5;
-                m_byConfiguration = mbrm_reader.ReadByte();
+                m_byConfiguration = brDescriptor.ReadByte();
                 m_iSuccessfullyInitializedFields = 6;
-                m_byAttributes = mbrm_reader.ReadByte();
+                m_byAttributes = brDescriptor.ReadByte();
                 m_iSuccessfullyInitializedFields = 7;
-                m_byMaxPower = mbrm_reader.ReadByte();
+                m_byMaxPower = brDescriptor.ReadByte();
                 m_iSuccessfullyInitializedFields = 8;
             }
             catch (Exception)

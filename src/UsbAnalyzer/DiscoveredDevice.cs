@@ -84,15 +84,15 @@ namespace BRIVIREN.UsbAnalyzer
 		{
 			// The path length is the index of the first -1 after slot 0, so slot 0 always counts.
 			// For example, {3, 1, -1, -1} gives a two-entry path {3, 1}.
-			int i32ByteCountInArray = m_aiTreeNodePath[1] == -1 ? 1 
+			int i32PathLength = m_aiTreeNodePath[1] == -1 ? 1 
 				                    : (m_aiTreeNodePath[2] == -1 ? 2
 				                    : (m_aiTreeNodePath[3] == -1 ? 3 : 4));
-			int[] aiBytesToReturn = new int[i32ByteCountInArray];
-			for (int i = 0; i < i32ByteCountInArray; i++)
+			int[] aiPath = new int[i32PathLength];
+			for (int i = 0; i < i32PathLength; i++)
 			{
-				aiBytesToReturn[i] = m_aiTreeNodePath[i];
+				aiPath[i] = m_aiTreeNodePath[i];
 			}
-			return aiBytesToReturn;
+			return aiPath;
 		}
 
 		//--------------------------------------------------------------------------------------------

@@ -67,18 +67,18 @@ namespace BRIVIREN.UsbAnalyzer
                         {
                             // The literal must be ulong before shifting. An int 1 would shift by
                             // the count mod 32, so bits 32-63 would never be set.
-                            ulong deviceIdNbr = ((ulong)1);
+                            ulong ui64Bit = ((ulong)1);
 
                             // if i < 64 to i mask otherwise we have to come munge it over to deviceIdFilters[1]
                             if (i < 64)
                             {
-                                deviceIdFilters[0] |= deviceIdNbr << i;
+                                deviceIdFilters[0] |= ui64Bit << i;
                             }
                             else
                             {
                                 // Rebasing by 64 keeps the shift in 0-63. For example, address 127
                                 // becomes bit 63 of element 1.
-                                deviceIdFilters[1] |= deviceIdNbr << (i - 64);
+                                deviceIdFilters[1] |= ui64Bit << (i - 64);
                             }
                         }
                     }
@@ -94,16 +94,16 @@ namespace BRIVIREN.UsbAnalyzer
                             throw (new System.Exception());
                         }
 
-                        ulong deviceId = ((ulong)1);
+                        ulong ui64Bit = ((ulong)1);
 
                         // if parsedDeviceId <64 to parsedDeviceId otherwise we have to come munge it over to deviceIdFilters[1]
                         if (parsedDeviceId < 64)
                         {
-                            deviceIdFilters[0] |= deviceId << parsedDeviceId;
+                            deviceIdFilters[0] |= ui64Bit << parsedDeviceId;
                         }
                         else
                         {
-                            deviceIdFilters[1] |= deviceId << (parsedDeviceId - 64);
+                            deviceIdFilters[1] |= ui64Bit << (parsedDeviceId - 64);
                         }
                     }
                 }

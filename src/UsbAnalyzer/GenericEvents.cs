@@ -124,11 +124,11 @@ namespace BRIVIREN.UsbAnalyzer
 			// SE0 with its length.
 			if (m_treeNodeType == TreeNodeType.TreeNodeDeviceReset && 
 				i64DeltaTicks >= 150L)
-				return String.Format("Device Reset ({0})", new UsbTimestamp(i64DeltaTicks).Formatted2);
+				return String.Format("Device Reset ({0})", new UsbTimestamp(i64DeltaTicks).FormattedTwoUnits);
 			else if (i64DeltaTicks >= 180000L)
-				return String.Format("Device Reset ({0})", new UsbTimestamp(i64DeltaTicks).Formatted2);
+				return String.Format("Device Reset ({0})", new UsbTimestamp(i64DeltaTicks).FormattedTwoUnits);
 			else
-				return String.Format("SE0 ({0})", new UsbTimestamp(i64DeltaTicks).Formatted2); 
+				return String.Format("SE0 ({0})", new UsbTimestamp(i64DeltaTicks).FormattedTwoUnits); 
 		}
 		}
 		public override string Device { get { return ""; } }
@@ -268,8 +268,8 @@ namespace BRIVIREN.UsbAnalyzer
 		/// </summary>
 		public override long GetRawTimestamp()
 		{
-		TreeNodeObject tnOfactData = (TreeNodeObject)ChildTreeNodes[0];
-		return tnOfactData.GetRawTimestamp();
+		TreeNodeObject tnoFirstChildNode = (TreeNodeObject)ChildTreeNodes[0];
+		return tnoFirstChildNode.GetRawTimestamp();
 		}
 
 		/// <summary>
@@ -277,8 +277,8 @@ namespace BRIVIREN.UsbAnalyzer
 		/// </summary>
 		public override long GetNodeAtmStreamPosition()
 		{
-		TreeNodeObject tnOfactData = (TreeNodeObject)this.ChildTreeNodes[0];
-		return tnOfactData.GetNodeAtmStreamPosition();
+		TreeNodeObject tnoFirstChildNode = (TreeNodeObject)this.ChildTreeNodes[0];
+		return tnoFirstChildNode.GetNodeAtmStreamPosition();
 		}
 
 		public override void DisplayDetailsPane(Panel detailsPanel)

@@ -60,7 +60,7 @@ namespace BRIVIREN.UsbAnalyzer {
             return (StatusCode) abyBuffer[1];
         }
 
-        public static void ExecuteDisablepulldownsBeforeChirpCommand(CyUSBDevice myDevice, bool bDisable) {
+        public static void ExecuteDisablePulldownsBeforeChirpCommand(CyUSBDevice myDevice, bool bDisable) {
             CyBulkEndPoint epOut = FindEndpoint(myDevice, 0x01);
 
             byte[] abyBuffer = new byte[64];

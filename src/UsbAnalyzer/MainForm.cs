@@ -205,7 +205,7 @@ namespace BRIVIREN.UsbAnalyzer
 			StopParsing();
 			if (ApplicationState.AppSettings.DisablePulldownsBeforeChirp)
 			{
-				HostCommands.ExecuteDisablepulldownsBeforeChirpCommand(cyUsbDevice, true);
+				HostCommands.ExecuteDisablePulldownsBeforeChirpCommand(cyUsbDevice, true);
 			}
 
 			CyUSBEndPoint dataEndPoint = null;

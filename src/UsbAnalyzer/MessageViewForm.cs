@@ -137,7 +137,7 @@ namespace BRIVIREN.UsbAnalyzer
 		/// <summary>
 		/// Polls once a second so newly captured messages appear without any notification.
 		/// </summary>
-		private void tmrRefreshTree_Tick_1(object sender, EventArgs e)
+		private void tmrRefreshTree_Tick(object sender, EventArgs e)
 		{
 			virtualTree1.UpdateRows();
 		}
@@ -456,7 +456,7 @@ namespace BRIVIREN.UsbAnalyzer
             // 
             this.tmrRefreshTree.Enabled = true;
             this.tmrRefreshTree.Interval = 1000;
-            this.tmrRefreshTree.Tick += new System.EventHandler(this.tmrRefreshTree_Tick_1);
+            this.tmrRefreshTree.Tick += new System.EventHandler(this.tmrRefreshTree_Tick);
             // 
             // tmrUpdateMenus
             // 

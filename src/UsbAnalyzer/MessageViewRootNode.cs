@@ -24,8 +24,8 @@ namespace BRIVIREN.UsbAnalyzer {
         public void Start() {
             if (!m_bStarted) {
                 // Temp file contains analyzer messages with absolute timestamps.
-                Stream streamConvert = new FileStream("Temp.atm", FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-                m_binaryReader = new BinaryReader(streamConvert);
+                Stream streamAtm = new FileStream("Temp.atm", FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                m_binaryReader = new BinaryReader(streamAtm);
                 m_bStarted = true;
             }
         }
@@ -116,8 +116,8 @@ namespace BRIVIREN.UsbAnalyzer {
                 if ( ! m_bStarted ) {
                     return 0;
                 }
-                long BaseStreamLength = m_binaryReader.BaseStream.Length;
-                if (BaseStreamLength > i64MaximumCapacity) {
+                long i64BaseStreamLength = m_binaryReader.BaseStream.Length;
+                if (i64BaseStreamLength > i64MaximumCapacity) {
                     // The warning is shown only the first time the limit is passed.
                     if (! m_bMessageViewFull ) {
                         m_bMessageViewFull = true;

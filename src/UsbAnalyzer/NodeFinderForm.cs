@@ -155,13 +155,13 @@ namespace BRIVIREN.UsbAnalyzer
             TextBox textBox = e.Control as TextBox;
             // Commas are removed so a value that was shown with the N0 group separators can be
             // parsed again after an edit.
-            string newValuestring = textBox.Text.Replace(",", "");
+            string strNewValue = textBox.Text.Replace(",", "");
                 // Clip the current value we read back from the TextBox if it
                 // exceeds 10 characters.  This prevents the long.TryParse that
                 // follows from overflowing.
             long newValue;
             // Empty or non-numeric text restores the Current text and does not move the node.
-            if (!long.TryParse(newValuestring.Length > 10 ? newValuestring.Substring(0,10) : newValuestring, out newValue))
+            if (!long.TryParse(strNewValue.Length > 10 ? strNewValue.Substring(0,10) : strNewValue, out newValue))
             {
                 textBox.Text = m_selectedNodeFinderTreeObject.Current;
                 return;

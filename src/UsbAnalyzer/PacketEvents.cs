@@ -66,7 +66,7 @@ namespace BRIVIREN.UsbAnalyzer
 		// holds the port in bits 0 to 6 and the S bit in bit 7. Byte 2 holds E in bit 0, the
 		// endpoint type in bits 1 and 2, and the CRC-5 in bits 3 to 7.
 		byte hubaddr = (byte)((m_abyPacketData[0]) & 0x7F);
-		byte se = (byte)(((m_abyPacketData[0]) >> 7) & 0x1);
+		byte sc = (byte)(((m_abyPacketData[0]) >> 7) & 0x1);
 		byte portAddr = (byte)((m_abyPacketData[1]) & 0x7F);
 		byte s = (byte)(((m_abyPacketData[1]) >> 7) & 0x1);
 		byte e = (byte)((m_abyPacketData[2]) & 0x1);
@@ -101,7 +101,7 @@ namespace BRIVIREN.UsbAnalyzer
 		alRows.Add(new DataGridItem("Hub address", String.Format("{0:n0}", hubaddr), 
 			String.Format("{0:n0}", hubaddr), String.Format("{0:X2}", hubaddr)));
 		alRows.Add(new DataGridItem("Start/Complete", 
-					String.Format("{0}", se == 1 ? "Complete Split" : "Start Split"), string.Format("{0:n0}",se), string.Format("{0:X1}",se)));
+					String.Format("{0}", sc == 1 ? "Complete Split" : "Start Split"), string.Format("{0:n0}",sc), string.Format("{0:X1}",sc)));
 		alRows.Add(new DataGridItem("Port", String.Format("{0:n0}", portAddr),
 			String.Format("{0:n0}", portAddr),  String.Format("{0:X2}", portAddr)));
 			alRows.Add(new DataGridItem("S-field", string.Format("{0:n0}",s), string.Format("{0:n0}",s), string.Format("{0:X1}",s)));

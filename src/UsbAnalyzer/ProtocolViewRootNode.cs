@@ -43,12 +43,12 @@ namespace BRIVIREN.UsbAnalyzer {
 			if (m_bStarted == false) {
 				// Opened with ReadWrite sharing so these files can still be written while the tree
 				// reads them.
-				Stream strTni = new FileStream("Temp.tni", FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-				Stream strNds = new FileStream("Temp.nds", FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-				Stream strAtm = new FileStream("Temp.atm", FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-				m_brTniStream = new BinaryReader(strTni);
-				m_brNdsStream = new BinaryReader(strNds);
-				m_brAtmStream = new BinaryReader(strAtm);
+				Stream strmTni = new FileStream("Temp.tni", FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+				Stream strmNds = new FileStream("Temp.nds", FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+				Stream strmAtm = new FileStream("Temp.atm", FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+				m_brTniStream = new BinaryReader(strmTni);
+				m_brNdsStream = new BinaryReader(strmNds);
+				m_brAtmStream = new BinaryReader(strmAtm);
 				// Restarting counts every existing node as new again.
 				m_i32LastTopLevelNodeCount = 0;
 				m_bStarted = true;

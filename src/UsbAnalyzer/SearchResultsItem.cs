@@ -261,7 +261,7 @@ namespace BRIVIREN.UsbAnalyzer
                     m_brPdmStream.BaseStream.Position = m_i32CurrentSearchResultIndex * 12;
 
                     // fetch the search result parameters
-                    int i32DtpOffset = m_brPdmStream.ReadInt32();
+                    int i32DtpIndex = m_brPdmStream.ReadInt32();
                     int i32Offset    = m_brPdmStream.ReadInt32();
                     int i32Length    = m_brPdmStream.ReadInt32();
 
@@ -276,7 +276,7 @@ namespace BRIVIREN.UsbAnalyzer
                     BinaryReader brTempDtp = new BinaryReader(strmTempDtp);
 
                     // navigate to the tree node path this search result belongs to
-                    brTempDtp.BaseStream.Position = i32DtpOffset * (4 * 4L);              // each node path item entry occupies 16 bytes
+                    brTempDtp.BaseStream.Position = i32DtpIndex * (4 * 4L);              // each node path item entry occupies 16 bytes
 
                     // fetch the tree node path that this search result belongs to
                     TreeNodePathItem treeNodePathItem = TreeNodePathItem.CreateFromDtpStream(brTempDtp);
@@ -351,11 +351,11 @@ namespace BRIVIREN.UsbAnalyzer
 
                             if (abyPayload.Length >= i32SearchDataLen)
                             {
-                                int i32MinIndex = abyPayload.Length - i32SearchDataLen;
+                                int i32MaxIndex = abyPayload.Length - i32SearchDataLen;
                     
                                 // In the data packet itself the scan starts at this hit, so a
                                 // later hit of the same packet is not taken for the first one.
-                                for (int i32Index = (tnoMatch is TreeNodeDataPacket) ? i32Offset : 0; i32Index <= i32MinIndex; i32Index++)
+                                for (int i32Index = (tnoMatch is TreeNodeDataPacket) ? i32Offset : 0; i32Index <= i32MaxIndex; i32Index++)
                                 {
                                     byte[] abyPayloadSegment = new byte[i32SearchDataLen];
                                     Array.Copy(abyPayload, i32Index, abyPayloadSegment, 0, i32SearchDataLen);

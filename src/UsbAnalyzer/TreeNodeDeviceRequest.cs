@@ -389,18 +389,18 @@ namespace BRIVIREN.UsbAnalyzer
 
             // Advances to the next descriptor in the configuration blob. The step is bLength,
             // clamped to the bytes left, so a bLength larger than the data cannot read past the
-            // end. Example: with 9 bytes left and bLength 9, length is 9 and length2 is 0, so the
+            // end. Example: with 9 bytes left and bLength 9, length is 9 and remaining is 0, so the
             // loop stops. With 25 bytes left and bLength 9, the next 16 bytes become the new
             // buffer.
             uint length = (uint)Math.Min(abyDescriptorData[0], abyDescriptorData.Length);
-            uint length2 = (uint)(abyDescriptorData.Length - length);
+            uint remaining = (uint)(abyDescriptorData.Length - length);
             
             // A zero bLength would never advance and would loop forever, so it ends the walk. An
             // empty remainder ends it as well.
-            if (length == 0 || length2 == 0) break;
+            if (length == 0 || remaining == 0) break;
 
-            byte[] abyTemp = new byte[length2];
-            Array.Copy(abyDescriptorData, length, abyTemp, 0, length2);
+            byte[] abyTemp = new byte[remaining];
+            Array.Copy(abyDescriptorData, length, abyTemp, 0, remaining);
             abyDescriptorData = abyTemp;
          }
 
@@ -786,7 +786,7 @@ namespace BRIVIREN.UsbAnalyzer
       /// </summary>
       public override byte[] GetPayLoadBytes()
       {
-         ArrayList primaryByteArray = new ArrayList();
+         ArrayList alPayload = new ArrayList();
          if (this.ChildTreeNodes.Count >= 2)
          {
             TreeNodeSetupTransaction setupTransaction;
@@ -809,7 +809,7 @@ namespace BRIVIREN.UsbAnalyzer
                      // concatenation.
                      byte[] childPayloadByteArray = childTreeNodeInTransaction.GetPayLoadBytes();
                      if (childPayloadByteArray != null)
-                        primaryByteArray.AddRange(childPayloadByteArray);
+                        alPayload.AddRange(childPayloadByteArray);
                   }
                }
             }
@@ -826,14 +826,14 @@ namespace BRIVIREN.UsbAnalyzer
                      TreeNodeOutTransaction childTreeNodeOutTransaction = childTransaction as TreeNodeOutTransaction;
                      byte[] childPayloadByteArray = childTreeNodeOutTransaction.GetPayLoadBytes();
                      if (childPayloadByteArray != null)
-                        primaryByteArray.AddRange(childPayloadByteArray);
+                        alPayload.AddRange(childPayloadByteArray);
                   }
                }
             }
          }
 
-         byte[] payloadByteArray = new byte[primaryByteArray.Count];
-         primaryByteArray.CopyTo(payloadByteArray);
+         byte[] payloadByteArray = new byte[alPayload.Count];
+         alPayload.CopyTo(payloadByteArray);
 
          return payloadByteArray;
       }

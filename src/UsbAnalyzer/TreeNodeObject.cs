@@ -117,8 +117,8 @@ namespace BRIVIREN.UsbAnalyzer
 					{
 						// The very first leaf node has nothing before it, so its relative time is
 						// zero.
-						UsbTimestamp caryTimestamp = new UsbTimestamp(0);
-						return caryTimestamp.Formatted;
+						UsbTimestamp usbTimestamp = new UsbTimestamp(0);
+						return usbTimestamp.Formatted;
 					}
 					else
 					{
@@ -128,16 +128,16 @@ namespace BRIVIREN.UsbAnalyzer
 						// is passed on unchanged.
 						long i64TimestampDelta = i64ThisTimestamp - i64PrevTimestamp;
 						
-						UsbTimestamp caryTimestamp = new UsbTimestamp(i64TimestampDelta);
-						return caryTimestamp.Formatted;
+						UsbTimestamp usbTimestamp = new UsbTimestamp(i64TimestampDelta);
+						return usbTimestamp.Formatted;
 					}
 				}
 				else
 				{
 					long i64TimestampDelta = m_msg.i64AbsoluteTimeStampTicks - ApplicationState.TimeReference;
 					
-					UsbTimestamp caryTimestamp = new UsbTimestamp(i64TimestampDelta);
-					return caryTimestamp.Formatted;
+					UsbTimestamp usbTimestamp = new UsbTimestamp(i64TimestampDelta);
+					return usbTimestamp.Formatted;
 				}
 			}
 		}
@@ -192,16 +192,16 @@ namespace BRIVIREN.UsbAnalyzer
 					
 					if (node.ParentNode is TreeNodeObject)
 					{
-						TreeNodeObject pnn = node.ParentNode as TreeNodeObject;
-						TreeNodeObject objPrevNode = (TreeNodeObject)(pnn.ChildTreeNodes[node.ChildNodeIndex - 1]);
+						TreeNodeObject parentNode = node.ParentNode as TreeNodeObject;
+						TreeNodeObject objPrevNode = (TreeNodeObject)(parentNode.ChildTreeNodes[node.ChildNodeIndex - 1]);
 						return objPrevNode.GetLastChildNodeInTreeFragment();
 					}
 					else
 					{
 						// Reached when that ancestor sits directly under the root view node, whose
 						// children are listed the same way.
-						ProtocolViewRootNode pnn = node.ParentNode as ProtocolViewRootNode;
-						TreeNodeObject objPrevNode = (TreeNodeObject)(pnn.ChildTreeNodes[node.ChildNodeIndex - 1]);
+						ProtocolViewRootNode parentNode = node.ParentNode as ProtocolViewRootNode;
+						TreeNodeObject objPrevNode = (TreeNodeObject)(parentNode.ChildTreeNodes[node.ChildNodeIndex - 1]);
 						return objPrevNode.GetLastChildNodeInTreeFragment();
 					}
 				}

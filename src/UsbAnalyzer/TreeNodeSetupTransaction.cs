@@ -256,8 +256,8 @@ namespace BRIVIREN.UsbAnalyzer
 				case 3:
 					
 					// For Clear and Set Feature, the feature selector is the low byte of value.
-					byte testSelector = (byte) thePayLoad[2];
-					switch(testSelector)
+					byte featureSelector = (byte) thePayLoad[2];
+					switch(featureSelector)
 					{
 						case 0:
 							arrayList.Add(new DataGridItem(
@@ -291,7 +291,7 @@ namespace BRIVIREN.UsbAnalyzer
 								string.Format("{0:X4}",value)		// tooltip	
 								)); 
 							break;
-					} // end switch testSelector
+					} // end switch featureSelector
 					break;
 				case 5:
 					arrayList.Add(new DataGridItem(
@@ -670,8 +670,8 @@ namespace BRIVIREN.UsbAnalyzer
 		{
 			get
 			{
-				TreeNodeObject tonTreeNode = (TreeNodeObject)ChildTreeNodes[0] ;
-				return tonTreeNode.Time;
+				TreeNodeObject tnoFirstChildNode = (TreeNodeObject)ChildTreeNodes[0] ;
+				return tnoFirstChildNode.Time;
 				
 			}
 

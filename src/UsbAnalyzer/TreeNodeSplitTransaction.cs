@@ -94,8 +94,8 @@ namespace BRIVIREN.UsbAnalyzer
 			get
 			{
 				// An empty status on the last child is shown as "OK".
-				String tnoLastChildStatus = GetLastChildNodeInTreeFragment().Status;
-				return (tnoLastChildStatus != "") ? tnoLastChildStatus : "OK";
+				String strLastChildStatus = GetLastChildNodeInTreeFragment().Status;
+				return (strLastChildStatus != "") ? strLastChildStatus : "OK";
 			}
 		}
 

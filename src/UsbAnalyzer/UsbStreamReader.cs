@@ -28,7 +28,7 @@ namespace BRIVIREN.UsbAnalyzer {
                 ui16A = m_binaryReader.ReadUInt16();
                 // Bits 12-13 choose how many delta bytes follow, and bits 14-15 give the payload
                 // type.
-                int PayLoadPresent = (ui16A >> 12) & 0x3;
+                int i32DeltaWords = (ui16A >> 12) & 0x3;
                 PayLoadType payLoadType = (PayLoadType)(ui16A >> 14);
 
                 // The rollover word 0x3FFF (a LoneTimestamp) and its 0xFFFF partner advance time
@@ -40,13 +40,13 @@ namespace BRIVIREN.UsbAnalyzer {
                     Utilities.ProtocolCheck(ui16A == 0x3FFF);
                     Utilities.ProtocolCheck(ui16B == 0xFFFF);
 
-                    const int i32Fourbits = 0xfffffff;   // 28 bits
+                    const int i32MaxDelta = 0xfffffff;   // 28 bits
                     // Adds 0xFFFFFFF (28 bits), the most a single delta can carry.
-                    m_i64AbsoluteTimeStampTicks += i32Fourbits;
+                    m_i64AbsoluteTimeStampTicks += i32MaxDelta;
                     continue;
                 }
 
-                switch (PayLoadPresent) {
+                switch (i32DeltaWords) {
                     case 0: {
                         int iDelta;
                         byte byData;
@@ -138,7 +138,7 @@ namespace BRIVIREN.UsbAnalyzer {
                     binaryWriter.Flush();
                 }
                 ushort ui16A = ReadUInt16(binaryReader);
-                int PayLoadPresent = (ui16A >> 12) & 0x3;
+                int i32DeltaWords = (ui16A >> 12) & 0x3;
                 PayLoadType payLoadType = (PayLoadType)(ui16A >> 14);
                 byte byData = 0;
 
@@ -149,12 +149,12 @@ namespace BRIVIREN.UsbAnalyzer {
                     Utilities.ProtocolCheck(ui16A == 0x3FFF);
                     Utilities.ProtocolCheck(ui16B == 0xFFFF);
 
-                    const int i32Fourbits = 0xfffffff;   // 28 bits
-                    lAbsoluteTimeStamp += i32Fourbits;
+                    const int i32MaxDelta = 0xfffffff;   // 28 bits
+                    lAbsoluteTimeStamp += i32MaxDelta;
                     continue;
                 }
 
-                switch (PayLoadPresent) {
+                switch (i32DeltaWords) {
                     case 0: {
                         int iDelta;
 

@@ -15,7 +15,7 @@ namespace BRIVIREN.UsbAnalyzer {
 		private const double dblNsPerMs  = 1e6;
 		private const double dblNsPerUs  = 1e3;
 
-		private bool bNegative;
+		private bool m_bNegative;
 
 
 		private ushort m_uiMin;
@@ -28,7 +28,7 @@ namespace BRIVIREN.UsbAnalyzer {
 			// The sign is kept separately so all parts can be computed from the magnitude.
 			if (i64Timestamp < 0)
 			{
-				bNegative = true;
+				m_bNegative = true;
 				i64Timestamp *= -1;
 			}
 
@@ -70,7 +70,7 @@ namespace BRIVIREN.UsbAnalyzer {
 		public string Formatted {
 			get {
 				return string.Format("{0} {1:d2}.{2:d2}:{3:d3}:{4:d3}:{5:d3}",
-					(bNegative == true) ? "-" : " ",
+					(m_bNegative == true) ? "-" : " ",
 					Min, Sec, ms, us, ns);
 			}
 		}
@@ -78,7 +78,7 @@ namespace BRIVIREN.UsbAnalyzer {
 		/// <summary>
 		/// Shows only the two largest non-zero units, e.g. "3 ms, 250 us".
 		/// </summary>
-		public string Formatted2 {
+		public string FormattedTwoUnits {
 			get {
 				if (Min == 0 && Sec == 0 && ms == 0 && us == 0) {
 					return string.Format("{0} ns", ns);
