@@ -125,7 +125,7 @@ namespace BRIVIREN.UsbAnalyzer
 				string strDirection = (m_byEndpointAddress & 0x80) == 0x80 ? "IN" : "OUT";
 				// When the transfer type is Control, only the number is shown and the direction is
 				// left out.
-				if ((m_byAttributes & 0x03) == 0x00 /* Control transfers are bi-directional. */)
+				if ((EndpointTransferType)(m_byAttributes & 0x03) == EndpointTransferType.Control /* Control transfers are bi-directional. */)
 				{
 					return string.Format("{0}", _byEndpointNumber);
 				}
@@ -140,21 +140,21 @@ namespace BRIVIREN.UsbAnalyzer
 		{
 			get
 			{
-				switch (m_byAttributes & 0x03)
+				switch ((EndpointTransferType)(m_byAttributes & 0x03))
 				{
-					case 0x00:
+					case EndpointTransferType.Control:
 						{
 							return "Control";
 						}
-					case 0x01:
+					case EndpointTransferType.Isochronous:
 						{
 							return "Isochronous";
 						}
-					case 0x02:
+					case EndpointTransferType.Bulk:
 						{
 							return "Bulk";
 						}
-					case 0x03:
+					case EndpointTransferType.Interrupt:
 						{
 							return "Interrupt";
 						}

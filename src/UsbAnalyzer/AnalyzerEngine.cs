@@ -952,7 +952,7 @@ namespace BRIVIREN.UsbAnalyzer
 				case TreeNodeType.TreeNodeDeviceRequest:
 					byte[] abySetup = ((ParsedNode)node.m_alChildNodes[0]).Payload;
 					int i32RequestType = (abySetup.Length == 8) ? (abySetup[0] >> 5) & 0x03 : 0;
-					ui32Filters = 32u | ((i32RequestType == 1) ? 64u : 0) | ((i32RequestType == 2) ? 128u : 0) |
+					ui32Filters = 32u | ((i32RequestType == (int)RequestType.Class) ? 64u : 0) | ((i32RequestType == (int)RequestType.Vendor) ? 128u : 0) |
 						(m_IsDeviceRequestIncomplete(node) ? 256u : 0);
 					break;
 				case TreeNodeType.TreeNodeOutTransaction:
@@ -1022,7 +1022,7 @@ namespace BRIVIREN.UsbAnalyzer
 			{
 				byte[] abySetup = ((ParsedNode)node.m_alChildNodes[0]).Payload;
 				int i32RequestType = (abySetup.Length == 8) ? (abySetup[0] >> 5) & 0x03 : 3;
-				i32Category = (i32RequestType == 1) ? 32 : (i32RequestType == 2) ? 33 : (i32RequestType == 3) ? 45 :
+				i32Category = (i32RequestType == (int)RequestType.Class) ? 32 : (i32RequestType == (int)RequestType.Vendor) ? 33 : (i32RequestType == 3) ? 45 :
 					(abySetup[1] < s_ai32StandardRequestCategories.Length) ? s_ai32StandardRequestCategories[abySetup[1]] : 45;
 			}
 			else if (node.m_nodeType == TreeNodeType.TreeNodeStreamMarker)

@@ -53,28 +53,28 @@ namespace BRIVIREN.UsbAnalyzer {
         public bool IsPid {
             get {
                 return ( (payLoadType == PayLoadType.Data)
-                    && (byData == 0xE1
-                     || byData == 0x69
-                     || byData == 0xA5
-                     || byData == 0x2D
-                     || byData == 0x78
-                     || byData == 0xB4
-                     || byData == 0x3C 
-                     || byData == 0xC3
-                     || byData == 0x4B
-                     || byData == 0x87
-                     || byData == 0x0F
-                     || byData == 0xD2
-                     || byData == 0x5A
-                     || byData == 0x1E
-                     || byData == 0x96) );
+                    && (byData == (byte)PacketIdentifier.OUT
+                     || byData == (byte)PacketIdentifier.IN
+                     || byData == (byte)PacketIdentifier.SOF
+                     || byData == (byte)PacketIdentifier.SETUP
+                     || byData == (byte)PacketIdentifier.SPLIT
+                     || byData == (byte)PacketIdentifier.PING
+                     || byData == (byte)PacketIdentifier.PRE_or_ERR 
+                     || byData == (byte)PacketIdentifier.DATA0
+                     || byData == (byte)PacketIdentifier.DATA1
+                     || byData == (byte)PacketIdentifier.DATA2
+                     || byData == (byte)PacketIdentifier.MDATA
+                     || byData == (byte)PacketIdentifier.ACK
+                     || byData == (byte)PacketIdentifier.NAK
+                     || byData == (byte)PacketIdentifier.STALL
+                     || byData == (byte)PacketIdentifier.NYET) );
             }
         }
 
         public bool IsSofPid {
             get {
                 return ( (payLoadType == PayLoadType.Data)
-                    && (byData == 0xA5) );
+                    && (byData == (byte)PacketIdentifier.SOF) );
             }
         }
 

@@ -23,7 +23,7 @@ namespace BRIVIREN.UsbAnalyzer {
             CyBulkEndPoint epOut = FindEndpoint(myDevice, 0x01);
 
             byte[] abyBuffer = new byte[64];
-            abyBuffer[0] = 0x03;
+            abyBuffer[0] = (byte) CommandType.PauseResumeRecording;
             abyBuffer[1] = (byte) (bPause ? 1 : 0);
 
             int i32Length = abyBuffer.Length;
@@ -34,7 +34,7 @@ namespace BRIVIREN.UsbAnalyzer {
             CyBulkEndPoint epOut = FindEndpoint(myDevice, 0x01);
 
             byte[] abyBuffer = new byte[64];
-            abyBuffer[0] = 0x01;
+            abyBuffer[0] = (byte) CommandType.StopRecording;
 
             int i32Length = abyBuffer.Length;
             epOut.XferData(ref abyBuffer, ref i32Length);
@@ -49,7 +49,7 @@ namespace BRIVIREN.UsbAnalyzer {
             CyBulkEndPoint epIn = FindEndpoint(myDevice, 0x81);
 
             byte[] abyBuffer = new byte[64];
-            abyBuffer[0] = 0x02;
+            abyBuffer[0] = (byte) CommandType.GetStatus;
 
             int i32Length = abyBuffer.Length;
             epOut.XferData(ref abyBuffer, ref i32Length);
@@ -64,7 +64,7 @@ namespace BRIVIREN.UsbAnalyzer {
             CyBulkEndPoint epOut = FindEndpoint(myDevice, 0x01);
 
             byte[] abyBuffer = new byte[64];
-            abyBuffer[0] = 0x04;
+            abyBuffer[0] = (byte) CommandType.DisablePulldownsBeforeChirp;
             abyBuffer[1] = (byte)(bDisable ? 1 : 0);
 
             int i32Length = abyBuffer.Length;

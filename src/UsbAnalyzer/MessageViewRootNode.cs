@@ -111,7 +111,7 @@ namespace BRIVIREN.UsbAnalyzer {
         public int Count {
             get {
                 // File size that holds int.MaxValue records of 10 bytes each.
-                const long i64MaximumCapacity = 0x7fffffffL * 10;
+                const long i64MaximumCapacity = int.MaxValue * 10L;
 
                 if ( ! m_bStarted ) {
                     return 0;
@@ -129,7 +129,7 @@ namespace BRIVIREN.UsbAnalyzer {
                         MessageBoxIcon messageBoxIcon = MessageBoxIcon.Exclamation;
                         MessageBox.Show(strMessage, strApplicationName, messageBoxButtons, messageBoxIcon);
                     }
-                    return(0x7fffffff - 1000);   // Return near maximum capcity to avoid TreeView exception.
+                    return(int.MaxValue - 1000);   // Return near maximum capcity to avoid TreeView exception.
                 }
                 // Integer division drops a partly written trailing record, e.g. 25 bytes gives 2
                 // items.

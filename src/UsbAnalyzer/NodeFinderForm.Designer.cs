@@ -135,7 +135,7 @@ namespace BRIVIREN.UsbAnalyzer
             }
             virtualTreeNodeFinder.ShowRootRow = false;
             virtualTreeNodeFinder.Size = new System.Drawing.Size(669, 303);
-            virtualTreeNodeFinder.StyleTemplate = (Infralution.Controls.VirtualTree.StyleTemplate)2;
+            virtualTreeNodeFinder.StyleTemplate = Infralution.Controls.VirtualTree.StyleTemplate.WindowsXP;
             virtualTreeNodeFinder.TabIndex = 0;
             virtualTreeNodeFinder.GetCellData += new Infralution.Controls.VirtualTree.GetCellDataHandler(virtualTreeNodeFinder_GetCellData);
             virtualTreeNodeFinder.SelectionChanged += new System.EventHandler(virtualTreeNodeFinder_SelectionChanged);

@@ -80,18 +80,18 @@ namespace BRIVIREN.UsbAnalyzer
 
 		string splitEndpointType = "";
 
-		switch (et)
+		switch ((EndpointTransferType)et)
 		{
-			case 0: 
+			case EndpointTransferType.Control: 
 				splitEndpointType = "Control"; 
 				break;
-			case 1: 
+			case EndpointTransferType.Isochronous: 
 				splitEndpointType = "Isochronous"; 
 				break;
-			case 2: 
+			case EndpointTransferType.Bulk: 
 				splitEndpointType = "Bulk"; 
 				break;
-			case 3: 
+			case EndpointTransferType.Interrupt: 
 				splitEndpointType = "Interrupt"; 
 				break;
 		}

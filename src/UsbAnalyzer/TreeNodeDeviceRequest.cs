@@ -55,12 +55,12 @@ namespace BRIVIREN.UsbAnalyzer
          // Type 3 has no case here, so it falls through to the standard-request decoding below.
          switch(bRequestType)
          {
-            case 1: // Class Specific
+            case (byte) RequestType.Class:
                rtfResourceName = "BRIVIREN.UsbAnalyzer.Resources.ClassSpecific.rtf";
                new RtfDetailsForm(detailsPanel, rtfResourceName, "Class-specific Device Request");
                return;
 
-            case 2: // Vendor Specific
+            case (byte) RequestType.Vendor:
                rtfResourceName = "BRIVIREN.UsbAnalyzer.Resources.VendorSpecific.rtf";
                new RtfDetailsForm(detailsPanel, rtfResourceName, "Vendor-specific Device Request");
                return;
@@ -69,56 +69,56 @@ namespace BRIVIREN.UsbAnalyzer
          // We were left with just standard requests
          switch(abySetupPacket[1])
          {
-            case 0: // GetStatus
+            case Common.USB_REQUEST_GET_STATUS:
                // The low 5 bits of bmRequestType select the recipient. This decides how the two
                // status bytes are interpreted.
                m_DisplayStatus(detailsPanel, (Recipient) (abySetupPacket[0] & 0x1F));
                return;
 
-            case 1: // ClearFeature
+            case Common.USB_REQUEST_CLEAR_FEATURE:
                rtfResourceName = "BRIVIREN.UsbAnalyzer.Resources.ClearFeature.rtf";
                new RtfDetailsForm(detailsPanel, rtfResourceName, "Clear Feature Device Request");
                return;
 
-            case 3: // SetFeature
+            case Common.USB_REQUEST_SET_FEATURE:
                rtfResourceName = "BRIVIREN.UsbAnalyzer.Resources.SetFeature.rtf";
                new RtfDetailsForm(detailsPanel, rtfResourceName, "Set Feature Device Request");
                return;
 
-            case 8: // GetConfiguration
+            case Common.USB_REQUEST_GET_CONFIGURATION:
                rtfResourceName = "BRIVIREN.UsbAnalyzer.Resources.GetConfiguration.rtf";
                new RtfDetailsForm(detailsPanel, rtfResourceName, "Get Configuration Device Request");
                return;
 
-            case 10: // GetInterface
+            case Common.USB_REQUEST_GET_INTERFACE:
                rtfResourceName = "BRIVIREN.UsbAnalyzer.Resources.GetInterface.rtf";
                new RtfDetailsForm(detailsPanel, rtfResourceName, "Get Interface Device Request");
                return;
 
-            case 11: // SetInterface
+            case Common.USB_REQUEST_SET_INTERFACE:
                rtfResourceName = "BRIVIREN.UsbAnalyzer.Resources.SetInterface.rtf";
                new RtfDetailsForm(detailsPanel, rtfResourceName, "Set Interface Device Request");
                return;
 
-            case 0x0C: // SynchFrame
+            case Common.USB_REQUEST_SYNCH_FRAME:
                rtfResourceName = "BRIVIREN.UsbAnalyzer.Resources.SynchFrame.rtf";
                new RtfDetailsForm(detailsPanel, rtfResourceName, "Synch Frame Device Request");
                return;
 
-            case 9: // SetConfiguration
+            case Common.USB_REQUEST_SET_CONFIGURATION:
                rtfResourceName = "BRIVIREN.UsbAnalyzer.Resources.SetConfiguration.rtf";
                new RtfDetailsForm(detailsPanel, rtfResourceName, "Set Configuration Device Request");
                return;
 
-            case 5: // SetAddress
+            case Common.USB_REQUEST_SET_ADDRESS:
                rtfResourceName = "BRIVIREN.UsbAnalyzer.Resources.SetAddress.rtf";
                new RtfDetailsForm(detailsPanel, rtfResourceName, "Set Address Device Request");
                return;
 
             // GetDescriptor and SetDescriptor both decode the data stage as a descriptor, taking
             // the type from the payload's second byte rather than from the setup packet.
-            case 6: // GetDescriptor
-            case 7: // SetDescriptor
+            case Common.USB_REQUEST_GET_DESCRIPTOR:
+            case Common.USB_REQUEST_SET_DESCRIPTOR:
                m_DisplayDescriptor(detailsPanel);
                return;
 
@@ -491,11 +491,11 @@ namespace BRIVIREN.UsbAnalyzer
             int nRequestType = (abySetupPacket[0] >> 5) & 3;
             switch(nRequestType)
             {
-               case 1: // Class Specific
+               case (int) RequestType.Class:
                   return "Device Request (Class-specific)";
-               case 2: // Vendor Specific
+               case (int) RequestType.Vendor:
                   return "Device Request (Vendor-specific)";
-               case 0: // Standard
+               case (int) RequestType.Standard:
                {
                   byte bRequest = abySetupPacket[1];
                   switch (bRequest)
@@ -519,11 +519,11 @@ namespace BRIVIREN.UsbAnalyzer
                         byte selector = abySetupPacket[2];
                         switch (selector)
                         {
-                           case 0x00:
+                           case Common.USB_REQUEST_FEATURE_ENDPOINT_HALT:
                               return "Device Request (Clear Feature: Endpoint Halt)";
-                           case 0x01:
+                           case Common.USB_REQUEST_FEATURE_DEVICE_REMOTE_WAKEUP:
                               return "Device Request (Clear Feature: Device Remote Wakeup)";
-                           case 0x02:
+                           case Common.USB_REQUEST_FEATURE_TEST_MODE:
                               return "Device Request (Clear Feature: Test Mode)";
 
                            default:

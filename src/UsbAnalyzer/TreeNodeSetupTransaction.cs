@@ -223,10 +223,10 @@ namespace BRIVIREN.UsbAnalyzer
 			//  Value
 			switch(request)
 			{
-				case 0:
+				case Common.USB_REQUEST_GET_STATUS:
 					switch(requestType_Recipient)
 					{
-						case 1:
+						case Common.USB_REQUEST_RECIPIENT_INTERFACE:
 							arrayList.Add(new DataGridItem(
 								"Value",  // col1
 								string.Format("Interface {0}",value),	// col2(display value)
@@ -234,7 +234,7 @@ namespace BRIVIREN.UsbAnalyzer
 								string.Format("{0:X4}",value)		// tooltip	
 								)); 
 							break;
-						case 2:
+						case Common.USB_REQUEST_RECIPIENT_ENDPOINT:
 							arrayList.Add(new DataGridItem(
 								"Value",  // col1
 								string.Format("Endpoint {0:X2}",value),	// col2(display value)
@@ -252,14 +252,14 @@ namespace BRIVIREN.UsbAnalyzer
 							break;
 					}
 					break;
-				case 1:
-				case 3:
+				case Common.USB_REQUEST_CLEAR_FEATURE:
+				case Common.USB_REQUEST_SET_FEATURE:
 					
 					// For Clear and Set Feature, the feature selector is the low byte of value.
 					byte featureSelector = (byte) thePayLoad[2];
 					switch(featureSelector)
 					{
-						case 0:
+						case Common.USB_REQUEST_FEATURE_ENDPOINT_HALT:
 							arrayList.Add(new DataGridItem(
 								"Value",  // col1
 								string.Format("{0}","Endpoint Halt"),	// col2(display value)
@@ -267,7 +267,7 @@ namespace BRIVIREN.UsbAnalyzer
 								string.Format("{0:X4}",value)		// tooltip	
 								)); 
 							break;
-						case 1:
+						case Common.USB_REQUEST_FEATURE_DEVICE_REMOTE_WAKEUP:
 							arrayList.Add(new DataGridItem(
 								"Value",  // col1
 								string.Format("{0}","Device Remote Wakeup"),	// col2(display value)
@@ -275,7 +275,7 @@ namespace BRIVIREN.UsbAnalyzer
 								string.Format("{0:X4}",value)		// tooltip	
 								)); 
 							break;
-						case 2:
+						case Common.USB_REQUEST_FEATURE_TEST_MODE:
 							arrayList.Add(new DataGridItem(
 								"Value",  // col1
 								string.Format("{0}","Test Mode"),	// col2(display value)
@@ -293,7 +293,7 @@ namespace BRIVIREN.UsbAnalyzer
 							break;
 					} // end switch featureSelector
 					break;
-				case 5:
+				case Common.USB_REQUEST_SET_ADDRESS:
 					arrayList.Add(new DataGridItem(
 						"Value",  // col1
 						string.Format("Address {0}",value),	// col2(display value)
@@ -301,15 +301,15 @@ namespace BRIVIREN.UsbAnalyzer
 						string.Format("{0:X4}",value)		// tooltip	
 						)); 
 					break;
-				case 6:
-				case 7:
+				case Common.USB_REQUEST_GET_DESCRIPTOR:
+				case Common.USB_REQUEST_SET_DESCRIPTOR:
 					
 					// For Get and Set Descriptor, the high byte of value is the descriptor type
 					// and the low byte (payload[2]) is the descriptor index.
 					byte descriptorType = (byte) thePayLoad[3];
 					switch(descriptorType)
 					{
-						case 1:
+						case Common.USB_DEVICE_DESCRIPTOR_TYPE:
 							arrayList.Add(new DataGridItem(
 								"Value",  // col1
 								string.Format("{0}","Device"),	// col2(display value)
@@ -317,7 +317,7 @@ namespace BRIVIREN.UsbAnalyzer
 								string.Format("{0:X4}",value)		// tooltip	
 								)); 
 							break;
-						case 2:
+						case Common.USB_CONFIGURATION_DESCRIPTOR_TYPE:
 							arrayList.Add(new DataGridItem(
 								"Value",  // col1
 								string.Format("Configuration {0}",thePayLoad[2]),	// col2(display value)
@@ -325,7 +325,7 @@ namespace BRIVIREN.UsbAnalyzer
 								string.Format("{0:X4}",value)		// tooltip	
 								)); 
 							break;
-						case 3:
+						case Common.USB_STRING_DESCRIPTOR_TYPE:
 							arrayList.Add(new DataGridItem(
 								"Value",  // col1
 								string.Format("String {0}",thePayLoad[2]),	// col2(display value)
@@ -333,7 +333,7 @@ namespace BRIVIREN.UsbAnalyzer
 								string.Format("{0:X4}",value)		// tooltip	
 								)); 
 							break;
-						case 6:
+						case Common.USB_DEVICE_QUALIFIER_DESCRIPTOR_TYPE:
 							arrayList.Add(new DataGridItem(
 								"Value",  // col1
 								string.Format("{0}","Device Qualifier"),	// col2(display value)
@@ -351,8 +351,8 @@ namespace BRIVIREN.UsbAnalyzer
 							break;
 					}
 					break;
-				case 8:
-				case 9:
+				case Common.USB_REQUEST_GET_CONFIGURATION:
+				case Common.USB_REQUEST_SET_CONFIGURATION:
 					arrayList.Add(new DataGridItem(
 						"Value",  // col1
 						string.Format("Configuration {0}",thePayLoad[2]),	// col2(display value)
@@ -362,7 +362,7 @@ namespace BRIVIREN.UsbAnalyzer
 					break;
 				// The display text is the fixed word "Value"; the format has no placeholders, so
 				// the empty argument array adds nothing.
-				case 10:
+				case Common.USB_REQUEST_GET_INTERFACE:
 					arrayList.Add(new DataGridItem(
 						"Value",  // col1
 						string.Format("Value",new object[] {}),	// col2(display value)
@@ -370,7 +370,7 @@ namespace BRIVIREN.UsbAnalyzer
 						string.Format("{0:X4}",value)		// tooltip	
 						)); 
 					break;
-				case 11:
+				case Common.USB_REQUEST_SET_INTERFACE:
 					arrayList.Add(new DataGridItem(
 						"Value",  // col1
 						string.Format("Alternate Setting {0}",value),	// col2(display value)
@@ -378,7 +378,7 @@ namespace BRIVIREN.UsbAnalyzer
 						string.Format("{0:X4}",value)		// tooltip	
 						)); 
 					break;
-				case 12:
+				case Common.USB_REQUEST_SYNCH_FRAME:
 					arrayList.Add(new DataGridItem(
 						"Value",  // col1
 						string.Format("Synch Frame",new object[] {}),	// col2(display value)
@@ -399,10 +399,10 @@ namespace BRIVIREN.UsbAnalyzer
 			// Index
 			switch(request)
 			{
-				case 0:
+				case Common.USB_REQUEST_GET_STATUS:
 					switch(requestType_Recipient)
 					{
-						case 1:
+						case Common.USB_REQUEST_RECIPIENT_INTERFACE:
 							arrayList.Add(new DataGridItem(
 								"Index",  // col1
 								string.Format("Interface {0}",index),	// col2(display value)
@@ -410,7 +410,7 @@ namespace BRIVIREN.UsbAnalyzer
 								string.Format("{0:X4}",index)		// tooltip	
 								)); 
 							break;
-						case 2:
+						case Common.USB_REQUEST_RECIPIENT_ENDPOINT:
 							arrayList.Add(new DataGridItem(
 								"Index",  // col1
 								string.Format("Endpoint {0:X2}",index),	// col2(display value)
@@ -428,11 +428,11 @@ namespace BRIVIREN.UsbAnalyzer
 							break;
 					}
 					break;
-				case 1:
-				case 3:
+				case Common.USB_REQUEST_CLEAR_FEATURE:
+				case Common.USB_REQUEST_SET_FEATURE:
 					switch(requestType_Recipient)
 					{
-						case 1:
+						case Common.USB_REQUEST_RECIPIENT_INTERFACE:
 							arrayList.Add(new DataGridItem(
 								"Index",  // col1
 								string.Format("Interface {0}",index),	// col2(display value)
@@ -440,7 +440,7 @@ namespace BRIVIREN.UsbAnalyzer
 								string.Format("{0:X4}",index)		// tooltip	
 								)); 
 							break;
-						case 2:
+						case Common.USB_REQUEST_RECIPIENT_ENDPOINT:
 							// Only the low 4 bits of index are shown for an endpoint, e.g. 0x0081
 							// is shown as "Endpoint 1".
 							arrayList.Add(new DataGridItem(
@@ -460,7 +460,7 @@ namespace BRIVIREN.UsbAnalyzer
 							break;
 					}
 					break;
-				case 5:
+				case Common.USB_REQUEST_SET_ADDRESS:
 					arrayList.Add(new DataGridItem(
 						"Index",  // col1
 						string.Format("{0}",index),	// col2(display value)
@@ -468,12 +468,12 @@ namespace BRIVIREN.UsbAnalyzer
 						string.Format("{0:X4}",index)		// tooltip	
 						)); 
 					break;
-				case 6:
-				case 7:
+				case Common.USB_REQUEST_GET_DESCRIPTOR:
+				case Common.USB_REQUEST_SET_DESCRIPTOR:
 					byte descriptorType = (byte) thePayLoad[3];
 					// For string descriptors the index field holds a language ID. Index 0 is shown
 					// raw; other values are looked up by name.
-					if (descriptorType == 3)
+					if (descriptorType == Common.USB_STRING_DESCRIPTOR_TYPE)
 					{
 						if (index == 0)
 						{
@@ -510,8 +510,8 @@ namespace BRIVIREN.UsbAnalyzer
 							)); 
 					} 
 					break;
-				case 8:
-				case 9:
+				case Common.USB_REQUEST_GET_CONFIGURATION:
+				case Common.USB_REQUEST_SET_CONFIGURATION:
 					arrayList.Add(new DataGridItem(
 						"Index",  // col1
 						string.Format("{0}",index),	// col2(display value)
@@ -519,8 +519,8 @@ namespace BRIVIREN.UsbAnalyzer
 						string.Format("{0:X4}",index)		// tooltip	
 						)); 
 					break;
-				case 10:
-				case 11:
+				case Common.USB_REQUEST_GET_INTERFACE:
+				case Common.USB_REQUEST_SET_INTERFACE:
 					arrayList.Add(new DataGridItem(
 						"Index",  // col1
 						string.Format("Interface {0}",index),	// col2(display value)
@@ -528,7 +528,7 @@ namespace BRIVIREN.UsbAnalyzer
 						string.Format("{0:X4}",index)		// tooltip	
 						)); 
 					break;
-				case 12:
+				case Common.USB_REQUEST_SYNCH_FRAME:
 					arrayList.Add(new DataGridItem(
 						"Index",  // col1
 						string.Format("Endpoint {0:X2}",index),	// col2(display value)
