@@ -1121,7 +1121,7 @@ namespace BRIVIREN.UsbAnalyzer
                     // indicate we are to recompute the CRC.
                     //
 
-                    add_poly = byte_val & (uint)0x1;
+                    add_poly = byte_val & 0x1;
                     byte_val >>= 1;
 
                     //
@@ -1140,12 +1140,12 @@ namespace BRIVIREN.UsbAnalyzer
                     {
                         crc ^= divisorPoly;
                     }
-                    crc &= (UInt32)0xFFFF;
+                    crc &= 0xFFFF;
                 }
             }
             // The ones-complement and the 16-bit reversal both have to happen for the result to
             // match the CRC byte order taken from the packet.
-            crc ^= (UInt32)0xFFFF; //USB2.0, Sec.5.5.2 CRC16 Final XOR
+            crc ^= 0xFFFF; //USB2.0, Sec.5.5.2 CRC16 Final XOR
             return reverse16((UInt16)crc);
         }
         

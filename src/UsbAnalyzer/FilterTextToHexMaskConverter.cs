@@ -65,9 +65,9 @@ namespace BRIVIREN.UsbAnalyzer
                         // Iterate over all values inclusively in this range 
                         for (int i = firstNbr; i <= lastNbr; i++)
                         {
-                            // The literal must be ulong before shifting. An int 1 would shift by
+                            // The bit must be a ulong before shifting. An int 1 would shift by
                             // the count mod 32, so bits 32-63 would never be set.
-                            ulong ui64Bit = ((ulong)1);
+                            ulong ui64Bit = 1;
 
                             // if i < 64 to i mask otherwise we have to come munge it over to deviceIdFilters[1]
                             if (i < 64)
@@ -94,7 +94,7 @@ namespace BRIVIREN.UsbAnalyzer
                             throw (new System.Exception());
                         }
 
-                        ulong ui64Bit = ((ulong)1);
+                        ulong ui64Bit = 1;
 
                         // if parsedDeviceId <64 to parsedDeviceId otherwise we have to come munge it over to deviceIdFilters[1]
                         if (parsedDeviceId < 64)

@@ -55,8 +55,7 @@ namespace BRIVIREN.UsbAnalyzer {
 		}
 		public string GetLanguageFromLangId(ushort uiLangId) {
 			// Formats as four uppercase hex digits to match the file's keys.
-			string strLangId = uiLangId.ToString("X4");
-			return GetLanguageFromLangId(strLangId);
+			return GetLanguageFromLangId(uiLangId.ToString("X4"));
 		}
 	}
 }

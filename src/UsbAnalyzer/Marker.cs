@@ -43,13 +43,11 @@ namespace BRIVIREN.UsbAnalyzer {
         /// </summary>
         public int CompareTo(Object objRight) {
             Marker other = (Marker) objRight;
-            TreeNodeObject tno = other.TreeNodeObject;
             switch (m_MarkerSortType) {
                 case MarkerSortType.TimeAsc:
                     // Time sorts use the raw tick count rather than the Time string, so order
                     // stays numeric whatever the text format.
-                    long l1 = m_treeNodeObject.GetRawTimestamp();
-                    return l1.CompareTo(other.TreeNodeObject.GetRawTimestamp());
+                    return m_treeNodeObject.GetRawTimestamp().CompareTo(other.TreeNodeObject.GetRawTimestamp());
                 case MarkerSortType.TimeDesc:
                     return other.TreeNodeObject.GetRawTimestamp().CompareTo(m_treeNodeObject.GetRawTimestamp());
                 case MarkerSortType.ItemAsc:

@@ -102,8 +102,7 @@ namespace BRIVIREN.UsbAnalyzer {
                 MessageViewRootNode messageViewRootNode = (MessageViewRootNode)ApplicationState.MessageViewTreeControl.RootItem;
                 // Looks up the neighbour through the tree's root node, so the item must already be
                 // in that list.
-                MessageViewItem previousItem = (MessageViewItem)messageViewRootNode[m_i32ItemIndex - 1];
-                return previousItem; 
+                return (MessageViewItem)messageViewRootNode[m_i32ItemIndex - 1];
             }
 		}
 

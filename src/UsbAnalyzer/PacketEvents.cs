@@ -174,7 +174,7 @@ namespace BRIVIREN.UsbAnalyzer
 		InitState();
 		ushort frameNo = m_GetFrameNumber();
 		byte crc = m_GetCrc();
-		bool bValidCrc = ((byte)crc == m_CalcCrc());
+		bool bValidCrc = (crc == m_CalcCrc());
 
 		ArrayList alRows = new ArrayList();
 			alRows.Add(new DataGridItem("PID", "SOF", "165", "A5"));
@@ -221,7 +221,7 @@ namespace BRIVIREN.UsbAnalyzer
 		{
 		// The frame number is 11 bits. Bits 0 to 2 of the second byte are the high bits. For
 		// example, 0x05 and 0x34 give (5<<8)|0x34 = 1332.
-		return (ushort)((((ushort)m_byCrcAndFrameNoHi & 0x07) << 8) | (ushort)m_byFrameNoLo);
+		return (ushort)(((m_byCrcAndFrameNoHi & 0x07) << 8) | m_byFrameNoLo);
 		}
 
 		private byte m_GetCrc()

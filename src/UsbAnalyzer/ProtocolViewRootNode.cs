@@ -127,8 +127,7 @@ namespace BRIVIREN.UsbAnalyzer {
 				Int64 i64NdsOffset = m_brTniStream.ReadInt64();
 				// An offset past the end of the node file means the two files are out of step.
 				if (i64NdsOffset >= m_brNdsStream.BaseStream.Length) {
-					String err = String.Format("Internal Error!\r\nPlease make sure you have sufficient disk space for temporary files.");
-                    throw new Exception(err);
+                    throw new Exception("Internal Error!\r\nPlease make sure you have sufficient disk space for temporary files.");
 				}
 
                 TreeNodeObject c;

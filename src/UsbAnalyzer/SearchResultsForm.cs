@@ -65,9 +65,8 @@ namespace BRIVIREN.UsbAnalyzer
 
 		public void ClearSearchResults()
 		{
-			foreach(Object o in this.m_alSearchResults)
+			foreach(SearchResultsItem sri in this.m_alSearchResults)
 			{
-				SearchResultsItem sri = o as SearchResultsItem;
 				sri.ClearDataPacketHighlightings();
 			}
 			this.m_alSearchResults.Clear();

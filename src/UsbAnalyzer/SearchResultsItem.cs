@@ -531,9 +531,8 @@ namespace BRIVIREN.UsbAnalyzer
         /// </summary>
         public void ClearDataPacketHighlightings()
         {
-            foreach (var node in m_alHiLiteTreeNodes)
+            foreach (TreeNodeObject treeNode in m_alHiLiteTreeNodes)
             {
-                TreeNodeObject treeNode = (node as TreeNodeObject);
                 // The node objects are cleared but stay in the list.
                 treeNode.HighlightRange = null;
             }

@@ -83,13 +83,13 @@ namespace BRIVIREN.UsbAnalyzer
 				string.Format("{0:X2}",theReceivedCrc5)		// tooltip
 				));
 
-			PacketDetailsForm theDetailsForm = new PacketDetailsForm(detailsPanel,arrayList,"OUT Packet Details");
+			new PacketDetailsForm(detailsPanel,arrayList,"OUT Packet Details");
 
 		}
 		public override void DisplayHexViewerPane(Panel hexViewerPanel)
 		{		
 			// A token packet has no data payload, so the hex viewer gets null data.
-			HexViewerForm theHexViewerForm = new HexViewerForm(hexViewerPanel,null,null);
+			new HexViewerForm(hexViewerPanel,null,null);
 		}
 		public override string _Item
 		{

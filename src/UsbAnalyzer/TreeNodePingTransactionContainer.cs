@@ -43,12 +43,12 @@ namespace BRIVIREN.UsbAnalyzer
 			string resourceName = "BRIVIREN.UsbAnalyzer.Resources.PingTransactionContainer.rtf" ;
 
 			// The details pane shows a fixed RTF description, not the values of this group.
-			RtfDetailsForm theDetailsForm = new RtfDetailsForm(detailsPanel,resourceName,"Consecutive PING Transactions");
+			new RtfDetailsForm(detailsPanel,resourceName,"Consecutive PING Transactions");
 		}
 		public override void DisplayHexViewerPane(Panel hexViewerPanel)
 		{		
 			// There are no raw bytes of its own, so the hex viewer gets null data.
-			HexViewerForm theHexViewerForm = new HexViewerForm(hexViewerPanel,null,null);
+			new HexViewerForm(hexViewerPanel,null,null);
 		}
 		public override string _Item
 		{
@@ -99,8 +99,7 @@ namespace BRIVIREN.UsbAnalyzer
 			get
 			{
 				// PING carries no data phase, so the payload column always shows this fixed text.
-				String thePayloadString = "No data";
-				return 	thePayloadString;
+				return "No data";
 			}
 		}
 		public override string Time

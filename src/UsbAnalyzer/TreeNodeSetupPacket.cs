@@ -83,14 +83,14 @@ namespace BRIVIREN.UsbAnalyzer
 				string.Format("{0:X2}",theReceivedCrc5)		// tooltip
 				));
 
-			PacketDetailsForm theDetailsForm = new PacketDetailsForm(detailsPanel,arrayList,"SETUP Packet Details");
+			new PacketDetailsForm(detailsPanel,arrayList,"SETUP Packet Details");
 
 		}
 		public override void DisplayHexViewerPane(Panel hexViewerPanel)
 		{		
 			// The eight request bytes live in the following DATA0 packet, not in this token, so
 			// the hex viewer gets null data.
-			HexViewerForm theHexViewerForm = new HexViewerForm(hexViewerPanel,null,null);
+			new HexViewerForm(hexViewerPanel,null,null);
 		}
 		public override string _Item
 		{

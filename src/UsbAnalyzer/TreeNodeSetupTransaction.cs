@@ -51,7 +51,7 @@ namespace BRIVIREN.UsbAnalyzer
 			if (thePayLoad.Length == 0)
 			{
 				arrayList.Add(new DataGridItem("No Data Available","0","0","0"));
-				PacketDetailsForm theEmptyDetailsForm = new PacketDetailsForm(detailsPanel,arrayList,"SETUP Transaction Details");
+				new PacketDetailsForm(detailsPanel,arrayList,"SETUP Transaction Details");
 				return;
 			}
 
@@ -60,7 +60,7 @@ namespace BRIVIREN.UsbAnalyzer
 			byte requestType_Recipient = 0 ;
 			// The low 5 bits of byte 0 are the recipient. The values 4 to 31 fall into the
 			// "Reserved" row.
-			requestType_Recipient = (byte) ((int)thePayLoad[0] & 0x1F);
+			requestType_Recipient = (byte) (thePayLoad[0] & 0x1F);
 			switch(requestType_Recipient)
 			{
 				case 0 :
@@ -126,14 +126,14 @@ namespace BRIVIREN.UsbAnalyzer
 
 			// From here on the payload must be at least 8 bytes; a shorter non-empty payload
 			// throws IndexOutOfRange.
-			request = (byte) thePayLoad[1];
+			request = thePayLoad[1];
 
-			valueLo				 = (byte)thePayLoad[2];
-			valueHi				 = (byte)thePayLoad[3];
-			indexLo				 = (byte)thePayLoad[4];
-			indexHi				 = (byte)thePayLoad[5];
-			lengthLo			 = (byte)thePayLoad[6];
-			lengthHi			 = (byte)thePayLoad[7];
+			valueLo				 = thePayLoad[2];
+			valueHi				 = thePayLoad[3];
+			indexLo				 = thePayLoad[4];
+			indexHi				 = thePayLoad[5];
+			lengthLo			 = thePayLoad[6];
+			lengthHi			 = thePayLoad[7];
 
 			// The words are little-endian, e.g. bytes 2 and 3 of 0x00 and 0x01 give value 0x0100 =
 			// 256.
@@ -169,7 +169,7 @@ namespace BRIVIREN.UsbAnalyzer
 					string.Format("{0}",length),	// col 3 - data shown in cell as is
 					string.Format("{0:X4}",length)		// tooltip	
 					));
-				PacketDetailsForm theLengthDetailsForm = new PacketDetailsForm(detailsPanel,arrayList,"SETUP Transaction Details");
+				new PacketDetailsForm(detailsPanel,arrayList,"SETUP Transaction Details");
 				return;
 			}
 
@@ -256,7 +256,7 @@ namespace BRIVIREN.UsbAnalyzer
 				case Common.USB_REQUEST_SET_FEATURE:
 					
 					// For Clear and Set Feature, the feature selector is the low byte of value.
-					byte featureSelector = (byte) thePayLoad[2];
+					byte featureSelector = thePayLoad[2];
 					switch(featureSelector)
 					{
 						case Common.USB_REQUEST_FEATURE_ENDPOINT_HALT:
@@ -306,7 +306,7 @@ namespace BRIVIREN.UsbAnalyzer
 					
 					// For Get and Set Descriptor, the high byte of value is the descriptor type
 					// and the low byte (payload[2]) is the descriptor index.
-					byte descriptorType = (byte) thePayLoad[3];
+					byte descriptorType = thePayLoad[3];
 					switch(descriptorType)
 					{
 						case Common.USB_DEVICE_DESCRIPTOR_TYPE:
@@ -470,7 +470,7 @@ namespace BRIVIREN.UsbAnalyzer
 					break;
 				case Common.USB_REQUEST_GET_DESCRIPTOR:
 				case Common.USB_REQUEST_SET_DESCRIPTOR:
-					byte descriptorType = (byte) thePayLoad[3];
+					byte descriptorType = thePayLoad[3];
 					// For string descriptors the index field holds a language ID. Index 0 is shown
 					// raw; other values are looked up by name.
 					if (descriptorType == Common.USB_STRING_DESCRIPTOR_TYPE)
@@ -554,13 +554,13 @@ namespace BRIVIREN.UsbAnalyzer
 					string.Format("{0:X4}",length)		// tooltip	
 					));
 
-			PacketDetailsForm theDetailsForm = new PacketDetailsForm(detailsPanel,arrayList,"SETUP Transaction Details");
+			new PacketDetailsForm(detailsPanel,arrayList,"SETUP Transaction Details");
 		}
 		public override void DisplayHexViewerPane(Panel hexViewerPanel)
 		{		
 			// Unlike the token nodes, the hex viewer here shows the setup bytes of the DATA0
 			// child, or an empty array when there is none.
-			HexViewerForm theHexViewerForm = new HexViewerForm(hexViewerPanel,GetPayLoadBytes(),null);
+			new HexViewerForm(hexViewerPanel,GetPayLoadBytes(),null);
 		}
 		public override string _Item
 		{
@@ -704,8 +704,7 @@ namespace BRIVIREN.UsbAnalyzer
 						byte[] thePayLoad =  theData0Node.GetPayLoadBytes();
 						// Bit 7 of bmRequestType gives the direction, e.g. 0x80 means
 						// DeviceToHost. This throws if the DATA0 payload is empty.
-						TransferDirection returnValue =  (((thePayLoad[0] & 0x80) == 0x80 )? TransferDirection.DeviceToHost : TransferDirection.HostToDevice);
-						return returnValue  ;
+						return (((thePayLoad[0] & 0x80) == 0x80 )? TransferDirection.DeviceToHost : TransferDirection.HostToDevice);
 					}
 				}
 
@@ -730,8 +729,8 @@ namespace BRIVIREN.UsbAnalyzer
 
 						// wLength is little-endian in bytes 6-7, e.g. 0x12 and 0x00 give 18. This
 						// needs a payload of at least 8 bytes.
-						byte lengthHi = (byte)thePayLoad[7]; 
-						byte lengthLo = (byte)thePayLoad[6];
+						byte lengthHi = thePayLoad[7]; 
+						byte lengthLo = thePayLoad[6];
 						return (ushort)((lengthHi) << 8 | lengthLo);
 					}
 				}

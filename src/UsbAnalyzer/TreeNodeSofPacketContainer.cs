@@ -46,13 +46,13 @@ namespace BRIVIREN.UsbAnalyzer
 		{
 			string resourceName = "BRIVIREN.UsbAnalyzer.Resources.SofPacketContainer.rtf" ;
 
-			RtfDetailsForm theDetailsForm = new RtfDetailsForm(detailsPanel,resourceName,"Consecutive SOF Packets");
+			new RtfDetailsForm(detailsPanel,resourceName,"Consecutive SOF Packets");
 
 		}
 		public override void DisplayHexViewerPane(Panel hexViewerPanel)
 		{		
 			// There are no bytes of its own to show, so the hex viewer gets null data.
-			HexViewerForm theHexViewerForm = new HexViewerForm(hexViewerPanel,null,null);
+			new HexViewerForm(hexViewerPanel,null,null);
 
 		}
 		public override string _Item
@@ -121,9 +121,7 @@ namespace BRIVIREN.UsbAnalyzer
 			
 				// The result reads as a range from the first SOF payload to the last, e.g. "100 ->
 				// 250".
-				String thePayloadString = String.Format("{0} -> {1}",theFirstChildTreeNode.Payload,theLastChildTreeNode.Payload );
-
-				return 	thePayloadString;
+				return String.Format("{0} -> {1}",theFirstChildTreeNode.Payload,theLastChildTreeNode.Payload );
 			}
 		}
 		public override string Time

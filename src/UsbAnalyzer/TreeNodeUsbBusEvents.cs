@@ -31,7 +31,7 @@ namespace BRIVIREN.UsbAnalyzer
 			// The details text comes from an embedded RTF resource, so this name must match the
 			// resource's namespace and file name.
 			string strResName = "BRIVIREN.UsbAnalyzer.Resources.LsDeviceConnection.rtf";
-			RtfDetailsForm form = new RtfDetailsForm(detailsPanel, strResName, "Device Connection");
+			new RtfDetailsForm(detailsPanel, strResName, "Device Connection");
 		}
 		
 		//--------------------------------------------------------
@@ -39,7 +39,7 @@ namespace BRIVIREN.UsbAnalyzer
 		public override void DisplayHexViewerPane(Panel hexViewerPanel)
 		{
 			// A bus event has no payload bytes, so the hex pane gets no data.
-			HexViewerForm form = new HexViewerForm(hexViewerPanel, null, null);
+			new HexViewerForm(hexViewerPanel, null, null);
 		}
 		//--------------------------------------------------------
 		//--------------------------------------------------------
@@ -103,14 +103,14 @@ namespace BRIVIREN.UsbAnalyzer
 		public override void DisplayDetailsPane(Panel detailsPanel)
 		{
 			string strResName = "BRIVIREN.UsbAnalyzer.Resources.FsOrHsDeviceConnection.rtf";
-			RtfDetailsForm form = new RtfDetailsForm(detailsPanel, strResName, "Device Connection");
+			new RtfDetailsForm(detailsPanel, strResName, "Device Connection");
 		}
 		
 		//--------------------------------------------------------
 		//--------------------------------------------------------
 		public override void DisplayHexViewerPane(Panel hexViewerPanel)
 		{
-			HexViewerForm form = new HexViewerForm(hexViewerPanel, null, null);
+			new HexViewerForm(hexViewerPanel, null, null);
 		}
 		//--------------------------------------------------------
 		//--------------------------------------------------------

@@ -55,8 +55,7 @@ namespace BRIVIREN.UsbAnalyzer {
                         iDelta = (ui16A >> 8) & 0xF;
                         byData = (byte)(ui16A & 0xFF);
                         m_i64AbsoluteTimeStampTicks += iDelta;
-                        AnalyzerMessage analyzerMessage = new AnalyzerMessage(m_i64AbsoluteTimeStampTicks, payLoadType, byData);
-                        return analyzerMessage;
+                        return new AnalyzerMessage(m_i64AbsoluteTimeStampTicks, payLoadType, byData);
                     }
 
                     case 1: {
@@ -69,8 +68,7 @@ namespace BRIVIREN.UsbAnalyzer {
                         iDelta = ((ui16A & 0xFF) << 4) | ((ui16A >> 8) & 0xF);
                         byData = (byte)(ui16B >> 8);
                         m_i64AbsoluteTimeStampTicks += iDelta;
-                        AnalyzerMessage analyzerMessage = new AnalyzerMessage(m_i64AbsoluteTimeStampTicks, payLoadType, byData);
-                        return analyzerMessage;
+                        return new AnalyzerMessage(m_i64AbsoluteTimeStampTicks, payLoadType, byData);
                     }
 
                     case 2: {
@@ -83,8 +81,7 @@ namespace BRIVIREN.UsbAnalyzer {
                         iDelta = ((ui16B >> 8) << 12) | ((ui16A & 0xFF) << 4) | ((ui16A >> 8) & 0xF);
                         byData = (byte) (ui16B & 0xFF) ;
                         m_i64AbsoluteTimeStampTicks += iDelta;
-                        AnalyzerMessage analyzerMessage = new AnalyzerMessage(m_i64AbsoluteTimeStampTicks, payLoadType, byData);
-                        return analyzerMessage;
+                        return new AnalyzerMessage(m_i64AbsoluteTimeStampTicks, payLoadType, byData);
                     }
 
                     case 3: {
@@ -98,8 +95,7 @@ namespace BRIVIREN.UsbAnalyzer {
                         iDelta = ((ui16B & 0xFF) << 20) | ((ui16B >> 8) << 12) | ((ui16A & 0xFF) << 4) | ((ui16A >> 8) & 0xF);
                         byData = (byte) (ui16C >> 8) ;
                         m_i64AbsoluteTimeStampTicks += iDelta;
-                        AnalyzerMessage analyzerMessage = new AnalyzerMessage(m_i64AbsoluteTimeStampTicks, payLoadType, byData);
-                        return analyzerMessage;
+                        return new AnalyzerMessage(m_i64AbsoluteTimeStampTicks, payLoadType, byData);
                     }
                 }
             }
