@@ -79,7 +79,7 @@ namespace BRIVIREN.UsbAnalyzer
 				m_byInterval = _DescriptorBinaryReader.ReadByte();
 				m_iSuccessfullyInitializedFields++;
 			}
-			catch (System.Exception _exception)
+			catch (System.Exception)
 			{
 			}
 		}
@@ -429,7 +429,7 @@ namespace BRIVIREN.UsbAnalyzer
 				m_byAttributes = _DescriptorBinaryReader.ReadByte();
 				m_iSuccessfullyInitializedFields++;
 			}
-			catch (System.Exception _exception)
+			catch (System.Exception)
 			{
 			}
 		}
@@ -676,7 +676,7 @@ namespace BRIVIREN.UsbAnalyzer
 				m_byInterface = _DescriptorBinaryReader.ReadByte();
 				m_iSuccessfullyInitializedFields++;
 			}
-			catch (System.Exception _exception)
+			catch (System.Exception)
 			{
 			}
 		}
@@ -943,7 +943,7 @@ namespace BRIVIREN.UsbAnalyzer
 				m_byInterfaceProtocol = _DescriptorBinaryReader.ReadByte();
 				m_byInterface = _DescriptorBinaryReader.ReadByte();
 			}
-			catch (System.Exception _exception)
+			catch (System.Exception)
 			{
 			}
 		}
@@ -1088,7 +1088,7 @@ namespace BRIVIREN.UsbAnalyzer
 				m_abyRawData = new Byte[iRawDataSize];
 				Array.Copy(abyDescriptorData, 2, m_abyRawData, 0, iRawDataSize);
 			}
-			catch (System.Exception _exception)
+			catch (System.Exception)
 			{
 			}
 		}
@@ -1200,7 +1200,7 @@ namespace BRIVIREN.UsbAnalyzer
 				m_byReserved = _DescriptorBinaryReader.ReadByte();
 				m_iSuccessfullyInitializedFields++;
 			}
-			catch (System.Exception _exception)
+			catch (System.Exception)
 			{
 			}
 		}
@@ -1474,7 +1474,7 @@ namespace BRIVIREN.UsbAnalyzer
 					m_aui16LanguageIds[byCurrentLanguage] = _DescriptorBinaryReader.ReadUInt16();
 				}
 			}
-			catch (System.Exception _exception)
+			catch (System.Exception)
 			{
 			}
 		}
@@ -1613,7 +1613,7 @@ namespace BRIVIREN.UsbAnalyzer
 				// this payload is read. Example: bytes 41 00 42 00 decode to "AB".
 				m_strString = _UnicodeEncoding.GetString(abyUnicodeData);
 			}
-			catch (System.Exception _exception)
+			catch (System.Exception)
 			{
 			}
 		}

@@ -360,12 +360,10 @@ namespace BRIVIREN.UsbAnalyzer
 						string.Format("{0:X4}",value)		// tooltip	
 						)); 
 					break;
-				// The display text is the fixed word "Value"; the format has no placeholders, so
-				// the empty argument array adds nothing.
 				case Common.USB_REQUEST_GET_INTERFACE:
 					arrayList.Add(new DataGridItem(
 						"Value",  // col1
-						string.Format("Value",new object[] {}),	// col2(display value)
+						"Value",	// col2(display value)
 						string.Format("{0}",value),	// col 3 - data shown in cell as is
 						string.Format("{0:X4}",value)		// tooltip	
 						)); 
@@ -381,7 +379,7 @@ namespace BRIVIREN.UsbAnalyzer
 				case Common.USB_REQUEST_SYNCH_FRAME:
 					arrayList.Add(new DataGridItem(
 						"Value",  // col1
-						string.Format("Synch Frame",new object[] {}),	// col2(display value)
+						"Synch Frame",	// col2(display value)
 						string.Format("{0}",value),	// col 3 - data shown in cell as is
 						string.Format("{0:X4}",value)		// tooltip	
 						)); 

@@ -128,7 +128,7 @@ namespace BRIVIREN.UsbAnalyzer.Tests
 		public static readonly byte[] DeviceDescriptor = { 0x12, 0x01, 0x00, 0x02, 0x00, 0x00, 0x00, 0x08, 0x34, 0x12, 0x78, 0x56, 0x00, 0x01, 0x01, 0x02, 0x00, 0x01 };
 
 		/// <summary>
-		/// The lead developer's try-out capture (/work/sample.usb): capture started, a full-speed
+		/// A sample capture: capture started, a full-speed
 		/// connect, a reset, SOFs, SET_ADDRESS(5), GET_DESCRIPTOR(Device) with SOFs between its
 		/// stages, the string descriptors 0-2, bulk OUT (endpoint 2) and IN (endpoint 9) with NAK
 		/// retries, a PING, an invalid packet, and capture stopped, which is the end marker.

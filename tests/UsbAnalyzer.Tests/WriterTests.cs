@@ -123,7 +123,7 @@ namespace BRIVIREN.UsbAnalyzer.Tests
 			"Start of Frame Packet|||",
 			"Capture Stopped|||" };
 
-		// J2: a saved capture opened through the converter and the writer shows its top-level nodes.
+		// A saved capture opened through the converter and the writer shows its top-level nodes.
 		[Fact]
 		public void OpenedCaptureShowsTopLevelNodes()
 		{
@@ -133,7 +133,7 @@ namespace BRIVIREN.UsbAnalyzer.Tests
 			}
 		}
 
-		// J3: children of a device request, of its SETUP transaction and of a SOF container.
+		// Children of a device request, of its SETUP transaction and of a SOF container.
 		[Fact]
 		public void TreeShowsChildrenOfRequestsTransactionsAndContainers()
 		{
@@ -151,7 +151,7 @@ namespace BRIVIREN.UsbAnalyzer.Tests
 			}
 		}
 
-		// J6: each leaf and its message select each other: the message at the node's position has
+		// Each leaf and its message select each other: the message at the node's position has
 		// its time, and Temp.tnp, sorted by time, gives the node's path back for that time.
 		[Fact]
 		public void MessageViewAndTreeFindEachOther()
@@ -177,7 +177,7 @@ namespace BRIVIREN.UsbAnalyzer.Tests
 			}
 		}
 
-		// J8: the node finder counts what the tree holds, and its entries lead to nodes of their kind.
+		// The node finder counts what the tree holds, and its entries lead to nodes of their kind.
 		[Fact]
 		public void NodeFinderCountsAndFindsNodesOfEachCategory()
 		{
@@ -214,7 +214,7 @@ namespace BRIVIREN.UsbAnalyzer.Tests
 			}
 		}
 
-		// J9: saved filters hide kinds of traffic (SOFs, NAKed IN transactions, inside requests too)
+		// Saved filters hide kinds of traffic (SOFs, NAKed IN transactions, inside requests too)
 		// and endpoints, 8-15 included.
 		[Fact]
 		public void FiltersHideTrafficKindsAndEndpoints()
@@ -237,7 +237,7 @@ namespace BRIVIREN.UsbAnalyzer.Tests
 			}
 		}
 
-		// J11: the device's GET_DESCRIPTOR(Device) and string requests make its temp.ddi record.
+		// The device's GET_DESCRIPTOR(Device) and string requests make its temp.ddi record.
 		[Fact]
 		public void DiscoveredDeviceRecordNamesTheDeviceAndItsRequest()
 		{
@@ -295,7 +295,7 @@ namespace BRIVIREN.UsbAnalyzer.Tests
 		}
 
 		// A request ends at a STALL or a new SETUP; a device descriptor shorter than 18 bytes is
-		// Incomplete (TreeNodeDeviceRequest compared with the wrong _Item text).
+		// Incomplete.
 		[Fact]
 		public void DeviceRequestsEndAtStallOrNewSetup()
 		{
