@@ -9,7 +9,7 @@ using Infralution.Controls.VirtualTree;
 namespace BRIVIREN.UsbAnalyzer
 {
  	/// <summary>
-	/// Summary description for TreeNodeInTransaction.
+	/// Summary description for TreeNodeInTransactionContainer.
 	/// </summary>
 	public class TreeNodeInTransactionContainer : TreeNodeObject
 	{
@@ -137,7 +137,7 @@ namespace BRIVIREN.UsbAnalyzer
 	}
 
 	/// <summary>
-	/// Summary description for TreeNodeOutTransaction.
+	/// Summary description for TreeNodeOutTransactionContainer.
 	/// </summary>
 	public class TreeNodeOutTransactionContainer : TreeNodeObject
 	{
@@ -644,7 +644,7 @@ namespace BRIVIREN.UsbAnalyzer
 		}
 	}
 	/// <summary>
-	/// Summary description for TreeNodePreamblePacket.
+	/// Summary description for TreeNodePrePacket.
 	/// </summary>
 	public class TreeNodePrePacket : TokenPacket
 	{
